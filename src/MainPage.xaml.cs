@@ -120,6 +120,7 @@ namespace mibeRio
                 Settings.isLogin.Value = "No";
 
                 this.NavigationService.Navigate(new Uri("/pages/login.xaml", UriKind.Relative));
+                return;
             }
             else
             {

@@ -13,7 +13,6 @@ using Coding4Fun;
 using System.IO.IsolatedStorage;
 using System.Windows.Media.Imaging;
 using System.Runtime.Serialization.Json;
-using mibeRio.Resources;
 using Microsoft.Phone;
 using System.Windows.Threading;
 using System.Device.Location;

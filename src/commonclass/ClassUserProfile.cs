@@ -10,7 +10,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.IO;
 
-using mibeRio.Resources;
 
 namespace mibeRio.commonClass
 {

@@ -9,7 +9,6 @@ using Coding4Fun;
 
 using System.IO.IsolatedStorage;
 using System.Runtime.Serialization.Json;
-using mibeRio.Resources;
 using Microsoft.Phone;
 using mibeRio.commonclass;
 using System.Device.Location;

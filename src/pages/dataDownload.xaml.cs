@@ -275,7 +275,7 @@ namespace mibeRio.pages
             objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "password", Settings.loginPassword.Value);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
-            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.sysAPIKey);
+            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.api_key);
 
             urlImage = objApiSubmitParameters.ToString();
 
@@ -327,7 +327,7 @@ namespace mibeRio.pages
             objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "password", Settings.loginPassword.Value);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
-            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.sysAPIKey);
+            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.api_key);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
             urlImage = objApiSubmitParameters.ToString();
@@ -372,7 +372,7 @@ namespace mibeRio.pages
             objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "password", Settings.loginPassword.Value);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
-            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.sysAPIKey);
+            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.api_key);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
             urlImage = objApiSubmitParameters.ToString();
@@ -418,7 +418,7 @@ namespace mibeRio.pages
             objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "password", Settings.loginPassword.Value);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
-            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.sysAPIKey);
+            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.api_key);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
             urlImage = objApiSubmitParameters.ToString();
@@ -464,7 +464,7 @@ namespace mibeRio.pages
             objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "password", Settings.loginPassword.Value);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
-            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.sysAPIKey);
+            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.api_key);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
             urlImage = objApiSubmitParameters.ToString();
@@ -515,7 +515,7 @@ namespace mibeRio.pages
             objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "searchLevel", "2");
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
-            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.sysAPIKey);
+            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.api_key);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
             urlImage = objApiSubmitParameters.ToString();
@@ -564,7 +564,7 @@ namespace mibeRio.pages
             objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "searchLevel", "3");
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
-            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.sysAPIKey);
+            objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.api_key);
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
             urlImage = objApiSubmitParameters.ToString();

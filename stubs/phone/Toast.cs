@@ -1,0 +1,30 @@
+// Stand-in of the Coding4Fun toolkit's ToastPrompt: the host prints the toast.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using PhoneStub;
+
+namespace Coding4Fun.Phone.Controls
+{
+    public class ToastPrompt
+    {
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public ImageSource ImageSource { get; set; }
+        public Orientation TextOrientation { get; set; }
+        public TextWrapping TextWrapping { get; set; }
+        public double FontSize { get; set; }
+
+        /// <summary>The last toast shown, for the screen.</summary>
+        public static string Last { get; set; }
+
+        public void Show()
+        {
+            Last = Title + ": " + Message;
+            Handset.Print("[Toast] " + Last);
+        }
+    }
+}
+
+namespace Coding4Fun { }

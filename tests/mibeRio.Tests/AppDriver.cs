@@ -1,0 +1,85 @@
+// Test helper: starts the app on a clean phone (empty isolated store, fresh settings) the way the host does,
+// answers its dialogs from a queue, and drives its pages.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using System.Windows.Controls;
+using Microsoft.Phone.Controls;
+using PhoneStub;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace mibeRio.Tests
+{
+    public class AppDriver
+    {
+        public readonly Queue<string> Answers = new Queue<string>();
+        public readonly List<string> Output = new List<string>();
+
+        /// <summary>A clean phone: no files, no settings, the app's statics as at launch.</summary>
+        public static void CleanPhone()
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                foreach (var f in store.GetFileNames()) store.DeleteFile(f);
+                foreach (var d in store.GetDirectoryNames())
+                {
+                    foreach (var f in store.GetFileNames(d + "/*")) store.DeleteFile(d + "/" + f);
+                    store.DeleteDirectory(d);
+                }
+            }
+            IsolatedStorageSettings.Reset();
+            foreach (var f in typeof(commonClass.Settings).GetFields(BindingFlags.Static | BindingFlags.Public))
+                f.FieldType.GetMethod("ForceRefresh")?.Invoke(f.GetValue(null), null);
+            App.appLoaded = false;
+            App.needAutoDownload = false;
+            App.appLogin = "";
+        }
+
+        /// <summary>Launches the app from its manifest, as the phone does, and runs it until it is idle.</summary>
+        public AppDriver Launch()
+        {
+            Handset.Print = Output.Add;
+            Handset.ReadAnswer = () => Answers.Count > 0 ? Answers.Dequeue() : null;
+            Handset.Launch(typeof(App).Assembly);
+            Handset.Pump();
+            return this;
+        }
+
+        public PhoneApplicationPage Page { get { return Handset.Page; } }
+        public T Find<T>(string name) where T : class { return Screen.Find(name) as T; }
+        public string ScreenText { get { return Screen.Render(); } }
+
+        public void Tap(string target) { Assert.True(Screen.Tap(target), "nothing to tap: " + target); Handset.Pump(); }
+        public void Type(string name, string text)
+        {
+            var e = Screen.Find(name);
+            if (e is PasswordBox p) p.Password = text; else ((TextBox)e).Text = text;
+            Handset.Pump();
+        }
+        public void Pick(string name, int index) { ((Selector)Screen.Find(name)).SelectedIndex = index; Handset.Pump(); }
+        public void Back() { Handset.BackKey(); Handset.Pump(); }
+        public bool Said(string text) { return Output.Any(o => o.Contains(text)); }
+
+        public static string ReadFile(string name)
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (!store.FileExists(name)) return null;
+                using (var r = new StreamReader(store.OpenFile(name, FileMode.Open))) return r.ReadToEnd();
+            }
+        }
+
+        public static T ReadJson<T>(string name)
+        {
+            var text = ReadFile(name);
+            return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+        }
+    }
+}
