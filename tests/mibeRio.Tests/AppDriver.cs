@@ -9,7 +9,9 @@ using System.Reflection;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Windows.Controls;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.Phone.Controls;
+using MibeRio.StubServer;
 using PhoneStub;
 using Xunit;
 
@@ -19,6 +21,36 @@ namespace mibeRio.Tests
 {
     public class AppDriver
     {
+        static WebApplication server;
+        public const string User = "demo", Password = "demo1234";
+
+        /// <summary>The server, started once in this process; HTTP_PROXY points the app's URLs at it.</summary>
+        public static Store Server
+        {
+            get
+            {
+                if (server == null)
+                {
+                    server = ServerHost.Start("http://127.0.0.1:0");
+                    Environment.SetEnvironmentVariable("HTTP_PROXY", ServerHost.Address(server));
+                }
+                return ServerHost.StoreOf(server);
+            }
+        }
+
+        /// <summary>The server's data as seeded.</summary>
+        public static void ResetServer()
+        {
+            var store = Server;
+            var fresh = Store.Load();
+            lock (store.Sync)
+            {
+                store.users = fresh.users;
+                store.sysLocs = fresh.sysLocs;
+                store.nextUid = fresh.nextUid;
+            }
+        }
+
         public readonly Queue<string> Answers = new Queue<string>();
         public readonly List<string> Output = new List<string>();
 
@@ -50,6 +82,20 @@ namespace mibeRio.Tests
             Handset.Launch(typeof(App).Assembly);
             Handset.Pump();
             return this;
+        }
+
+        /// <summary>A clean phone and a freshly seeded server, the app launched, logged in with the seed's user and
+        /// downloaded: the app ends on the accounting page, as after a first login.</summary>
+        public static AppDriver LoggedIn()
+        {
+            CleanPhone();
+            ResetServer();
+            var app = new AppDriver().Launch();
+            app.Type("account", User);
+            app.Type("password", Password);
+            app.Tap("loginButton");
+            Assert.Equal("accounting", app.Page.GetType().Name);
+            return app;
         }
 
         public PhoneApplicationPage Page { get { return Handset.Page; } }
