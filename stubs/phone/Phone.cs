@@ -35,6 +35,8 @@ namespace PhoneStub
         /// <summary>Makes the calling thread the UI thread.</summary>
         public static void Init()
         {
+            Dispatcher.Clear();
+            PositionFix = null;
             Dispatcher.thread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(new PhoneSynchronizationContext(Dispatcher));
             Closed = false;

@@ -24,6 +24,12 @@ namespace System.Windows.Threading
             lock (gate) { queue.Enqueue(a); Monitor.PulseAll(gate); }
         }
 
+        /// <summary>A new start: no queued work, no timers, no outstanding operations.</summary>
+        internal void Clear()
+        {
+            lock (gate) { queue.Clear(); pendingOperations = 0; timers.Clear(); }
+        }
+
         internal void OperationChanged(int delta)
         {
             lock (gate) { pendingOperations += delta; Monitor.PulseAll(gate); }
