@@ -104,6 +104,7 @@ namespace mibeRio.pages
                     // put into the record sent to the service.
                     Settings.defaultCurrency.Value = selectedItem.LineFive;
                     ogsl.currency = selectedItem.LineFive;
+                    updateSysLoc();
                 }
             }
         }
@@ -131,7 +132,7 @@ namespace mibeRio.pages
             sb.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n",
                             "api_key", "YOUR_API_KEY");
             // ogsl is serialized to JSON and sent as the text value of the "records" field.
-            DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(ClassupdateSysLoc));
+            DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(updateUserProfile));
             MemoryStream stream1 = new MemoryStream();
             ser.WriteObject(stream1, ogsl);
             // 回傳輸出結果的 Byte 陣列

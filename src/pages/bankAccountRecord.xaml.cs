@@ -514,7 +514,7 @@ namespace mibeRio.pages
                     string actions = "";
                     // A uid of "-1" marks a newly added account; any other value means an existing
                     // one was edited. Only the wording of the message depends on it.
-                    if (ouui.uid == "-1")
+                    if (commonClass.Settings.updateUserAccount.Value.uid == "-1")
                     {
                         actions = "新增";
                     }

@@ -90,8 +90,8 @@ namespace Microsoft.Phone.Controls
 
     public class MenuItem : ButtonBase
     {
-        public object Header { get; set; }
-        internal override string Show() { return Header as string; }
+        /// <summary>Kept as the Content, so a tap finds the item by its header text.</summary>
+        public object Header { get { return Content; } set { Content = value; } }
     }
 
     public static class ContextMenuService
