@@ -645,8 +645,11 @@ namespace mibeRio.pages
             try
             {
 
-                // Reading e.Result raises the error stored by the failed request, so network and
-                // HTTP failures land in the catch blocks below.
+                // A refusal with the server's error body goes to the WebException branch below; reading
+                // e.Result raises any other failure of the request, which lands in the last catch.
+                if (e.Error is WebException && ((WebException)e.Error).Response != null)
+                    throw e.Error;
+
                 if (e.Result != null)
                 {
                     MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(e.Result));

@@ -2,8 +2,9 @@
 // Hosts the stand-in on Kestrel and answers every /api/<name>.php the app calls. The app keeps its
 // URLs (http://www.pocketledger.example/api/...) and reaches this server through HTTP_PROXY, so the
 // request lines are absolute-form; only the path is used, the host is ignored.
-// Replies are HTTP 200 with the JSON shape the app reads, errors included (the app's WebException
-// branches can't run, see notes/sync.md §2), except for an unknown path (404).
+// Replies are HTTP 200 with the JSON shape the app reads, errors included (most of the app's WebException
+// branches can't run, see notes/sync.md §2), except for an unknown path (404) and a refused login or list
+// download (401, see Api.Refused).
 using System.Globalization;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -93,6 +94,8 @@ internal sealed class Api
         {
             var user = _store.Authenticate(form["username"], form["password"], form["api_key"],
                                            out var errorText, out var errorId);
+            if (user is null && Refused(name))
+                return Results.Text(Error(errorText, errorId), JsonType, statusCode: 401);
             if (user is null && Known(name))
                 return Reply(name.Equals("updateUserBook", StringComparison.OrdinalIgnoreCase)
                     ? BookError(errorText, errorId, "", "") : Error(errorText, errorId));
@@ -127,6 +130,13 @@ internal sealed class Api
             }
         }
     }
+
+    /// <summary>A refused login and a refused list download are answered 401 with the error body: resetPassword and
+    /// dataDownload read it from the failed request, and a 200 error object would be read as an empty list
+    /// (a refused download would overwrite the stored lists and report success). Every caller of these
+    /// handles a failed request.</summary>
+    private static bool Refused(string name) => name.ToLowerInvariant() is "userlogin" or "getuserprofile"
+        or "getuseraccounts" or "getuseritems" or "getuserdiarys" or "getusercurrency" or "getuserlocs";
 
     private static bool Known(string name) => name.ToLowerInvariant() is "userlogin" or "getuserprofile"
         or "getuseraccounts" or "getuseritems" or "getuserdiarys" or "getusercurrency" or "getuserlocs"
