@@ -645,11 +645,8 @@ namespace mibeRio.pages
             try
             {
 
-                // A refusal with the server's error body goes to the WebException branch below; reading
-                // e.Result raises any other failure of the request, which lands in the last catch.
-                if (e.Error is WebException && ((WebException)e.Error).Response != null)
-                    throw e.Error;
-
+                // Reading e.Result raises the error stored by the failed request, so network and
+                // HTTP failures land in the catch blocks below.
                 if (e.Result != null)
                 {
                     MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(e.Result));

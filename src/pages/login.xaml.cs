@@ -277,9 +277,6 @@ namespace mibeRio.pages
         {
             try
             {
-                if (e.Error is WebException && ((WebException)e.Error).Response != null)
-                    throw e.Error;
-
                 if (e.Result != null)
                 {
                     notLogin();

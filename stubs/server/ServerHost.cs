@@ -131,8 +131,8 @@ internal sealed class Api
         }
     }
 
-    /// <summary>A refused login and a refused list download are answered 401 with the error body: resetPassword and
-    /// dataDownload read it from the failed request, and a 200 error object would be read as an empty list
+    /// <summary>A refused login and a refused list download are answered 401 with the error body: resetPassword reads it
+    /// from the failed request, login and dataDownload stop on it, and a 200 error object would be read as an empty list
     /// (a refused download would overwrite the stored lists and report success). Every caller of these
     /// handles a failed request.</summary>
     private static bool Refused(string name) => name.ToLowerInvariant() is "userlogin" or "getuserprofile"

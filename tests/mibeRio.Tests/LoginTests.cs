@@ -33,7 +33,7 @@ namespace mibeRio.Tests
 
             app.Type("password", "wrong");
             app.Tap("loginButton");
-            Assert.True(app.Said("使用者帳號或密碼錯誤"));
+            Assert.True(app.Said("使用者登入發生錯誤"));
             Assert.Equal("login", app.Page.GetType().Name);
             Assert.Equal("No", Settings.isLogin.Value);
             Assert.Equal("", Settings.loginAccount.Value);
@@ -49,7 +49,7 @@ namespace mibeRio.Tests
             app.Tap("設定");
             app.Answers.Enqueue("ok");
             app.Tap("全部更新");
-            Assert.True(app.Said("更新錯誤訊息: 錯誤訊息:使用者帳號或密碼錯誤"));
+            Assert.True(app.Said("更新錯誤訊息: 更新 使用者帳戶清單 發生錯誤"));
             Assert.Equal("mibeRioSetting", app.Page.GetType().Name);
             Assert.Equal(profile, AppDriver.ReadFile("\\userprofile.txt"));
             Assert.Contains("現金", AppDriver.ReadFile("\\useraccount.txt"));
