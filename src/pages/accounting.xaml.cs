@@ -127,7 +127,7 @@ namespace mibeRio.pages
                 lockPivot();
                 lockUser();
                 performanceProgressBar1.IsIndeterminate = false;
-                performanceProgressBar1.IsIndeterminate = false;
+                remoteUpdating.Visibility = System.Windows.Visibility.Collapsed;
             };
             dt.Start();
         }
@@ -2980,7 +2980,7 @@ namespace mibeRio.pages
 
                 //modify to small size (500px)
                 System.IO.MemoryStream imgstream = new MemoryStream();
-                wriBitmapImage.SaveJpeg(imgstream, newHeight, newWidth, 0, 80);
+                wriBitmapImage.SaveJpeg(imgstream, bitmapImage.PixelWidth < bitmapImage.PixelHeight ? newWidth : newHeight, bitmapImage.PixelWidth < bitmapImage.PixelHeight ? newHeight : newWidth, 0, 80);
 
                 // action 1 is the camera path. It also stores the resized copy in the phone's
                 // picture library, while chosen photos (action 0) are not copied there again.
@@ -3068,7 +3068,10 @@ namespace mibeRio.pages
 
         private void PhotoProviderTaskincomeCompleted(object sender, PhotoResult e)
         {
-
+            if (e.TaskResult == TaskResult.OK)
+            {
+                savePhoto(e.ChosenPhoto, 1);
+            }
         }
         #endregion 收入區塊使用的ButtonMedia End
 
@@ -3189,7 +3192,7 @@ namespace mibeRio.pages
             {
                 Settings.userBookNode_Expense.Value.property = tempStr;
             }
-            else if (pivot1.SelectedIndex == 0)
+            else if (pivot1.SelectedIndex == 1)
             {
                 Settings.userBookNode_Income.Value.property = tempStr;
             }
@@ -3285,6 +3288,26 @@ namespace mibeRio.pages
             Settings.userBookNode_Expense.Value.ztime = expense_ztime.Value.Value.ToString("HH:mm:ss");
         }
         #endregion expense_ztime_ValueChanged end
+
+        private void income_zdate_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
+        {
+            Settings.userBookNode_Income.Value.zdate = income_zdate.Value.Value.ToString("yyyy-MM-dd");
+        }
+
+        private void income_ztime_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
+        {
+            Settings.userBookNode_Income.Value.ztime = income_ztime.Value.Value.ToString("HH:mm:ss");
+        }
+
+        private void transfer_zdate_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
+        {
+            Settings.userBookNode_Transfer.Value.zdate = transfer_zdate.Value.Value.ToString("yyyy-MM-dd");
+        }
+
+        private void transfer_ztime_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
+        {
+            Settings.userBookNode_Transfer.Value.ztime = transfer_ztime.Value.Value.ToString("HH:mm:ss");
+        }
 
 
 

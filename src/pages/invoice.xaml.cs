@@ -85,6 +85,7 @@ namespace mibeRio.pages
         //金額
         private void invoiceTotal_TextChanged(object sender, TextChangedEventArgs e)
         {
+            Settings.userBookNode_Expense.Value.zinvoice2 = invoiceTotal.Text;
         }
     }
 }
