@@ -97,6 +97,10 @@ namespace mibeRio.pages
 
         private void MainListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (MainListBox.SelectedIndex == -1)
+                return;
+            Settings.updateNode.Value = (ItemViewModel)MainListBox.SelectedItem;
+            NavigationService.Navigate(new Uri("/pages/UserLocsUpdate.xaml", UriKind.Relative));
         }
 
         private void ApplicationBarIconButtonupdate_Click(object sender, EventArgs e)

@@ -174,6 +174,7 @@ namespace mibeRio.pages
             GoogleTileSource googleRoadSource = new GoogleTileSource();
 
             GoogleRoad.TileSources.Add(googleRoadSource);
+            map1.Children.Add(GoogleRoad);
             // Zoom 15 is the starting level. updateSysLoc sends the current zoom along with a new
             // place.
             map1.ZoomLevel = 15 ;

@@ -43,7 +43,13 @@ namespace System.Windows.Controls
     }
 
     public class UIElementCollection : ElementList<UIElement> { public UIElementCollection(FrameworkElement o) : base(o) { } }
-    public class ItemCollection : ElementList<object> { public ItemCollection(FrameworkElement o) : base(o) { } }
+    public class ItemCollection : ElementList<object>
+    {
+        readonly FrameworkElement o;
+        public ItemCollection(FrameworkElement o) : base(o) { this.o = o; }
+        /// <summary>With ItemsSource set, Items reads the source's items, as in Silverlight.</summary>
+        public new object this[int index] { get { var c = o as ItemsControl; return c != null && c.ItemsSource != null ? c.View[index] : base[index]; } }
+    }
 
     public class RowDefinition { public object Height { get; set; } }
     public class ColumnDefinition { public object Width { get; set; } }
