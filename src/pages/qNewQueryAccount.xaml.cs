@@ -219,9 +219,10 @@ namespace mibeRio.pages
                         {
                             itemPay.LineThree = "\\" + item.pphoto;
                             itemPay.LineThree = "";
-                            // pphoto is used as a path in isolated storage. When that file is
-                            // missing, the default picture is shown instead.
-                            string path = item.pphoto;
+                            // The photo is read from isolated storage as "\" + pphoto, the name
+                            // it was saved under. When that file is missing, the default picture
+                            // is shown instead.
+                            string path = "\\" + item.pphoto;
 
                             BitmapImage bitMap = new BitmapImage();
                             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
@@ -457,9 +458,9 @@ namespace mibeRio.pages
 
                 if (item.UserCurrencyNode.eng == "TWD")
                 {
-                    moneyEXP += Int32.Parse(item.moneyEXP.ToString());
-                    moneyINC += Int32.Parse(item.moneyINC.ToString());
-                    moneyTRANS += Int32.Parse(item.moneyTRANS.ToString());
+                    moneyEXP += (int)Math.Round(item.moneyEXP);
+                    moneyINC += (int)Math.Round(item.moneyINC);
+                    moneyTRANS += (int)Math.Round(item.moneyTRANS);
                 }
                 else
                 {

@@ -108,6 +108,7 @@ namespace mibeRio.pages
             failRecords = 0;
             successImages = 0;
             failImages = 0;
+            doUpdateImageAfterAction = "";
             prepareNextUpdate("Begin");
         }
 
@@ -130,7 +131,12 @@ namespace mibeRio.pages
             if (currentRecords < oub.Items.Count)
             {
                 tmpub.Items.Clear();
-                tmpub.Items.Add(oub.Items[currentRecords]);
+                // A copy is sent, so a record that fails stays in userbook.txt as it was.
+                var js0 = new DataContractJsonSerializer(typeof(ClassUserBookNode));
+                MemoryStream ms0 = new MemoryStream();
+                js0.WriteObject(ms0, oub.Items[currentRecords]);
+                ms0.Position = 0;
+                tmpub.Items.Add((ClassUserBookNode)js0.ReadObject(ms0));
 
                 if (tmpub.Items[0].pphoto.Trim() != "")
                 {
@@ -464,7 +470,6 @@ namespace mibeRio.pages
                             else 
                             {
                                 insertUpdateLog(updateStatus, false);
-                                doingNextUpdate();
                                 prepareNextUpdate("failure");
                             }
                         }

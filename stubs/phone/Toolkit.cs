@@ -11,7 +11,9 @@ namespace Microsoft.Phone.Controls
     public class Pivot : Selector
     {
         public object Title { get; set; }
-        public Pivot() { Items.changed += () => { if (SelectedIndex < 0 && Items.Count > 0) SelectedIndex = 0; }; }
+        // The first item is selected when the pivot is loaded, as on the phone: its SelectionChanged handler then
+        // finds the page's named fields set.
+        public Pivot() { Loaded += (s, e) => { if (SelectedIndex < 0 && Items.Count > 0) SelectedIndex = 0; }; }
         internal override IEnumerable<object> LogicalChildren()
         {
             var all = Items.Cast<object>().ToList();
