@@ -224,7 +224,7 @@ namespace mibeRio.Tests
         [Fact]
         public void PhotosFromTheLibraryAndTheCameraAreResizedAndSaved()
         {
-            var app = LoggedInAs("V");
+            var app = AppDriver.LoggedIn("V");
             Assert.Equal(Visibility.Visible, app.Find<UIElement>("expense_photoButton_Label").Visibility);
             var uid = Settings.userBookNode_Expense.Value.uid;
             app.Answers.Enqueue(Photo(50, 100));
@@ -250,7 +250,7 @@ namespace mibeRio.Tests
         [Fact]
         public void GpsPositionGoesOnTheRecordAndShowsOnTheMap()
         {
-            var app = LoggedInAs("V");
+            var app = AppDriver.LoggedIn("V");
             app.Answers.Enqueue("ok");
             app.Tap("expense_LatitudeLongitude_button");
             Assert.Equal("Yes", Settings.usingGPS.Value);
@@ -266,17 +266,6 @@ namespace mibeRio.Tests
             Assert.Single(map.Children);
         }
 
-        static AppDriver LoggedInAs(string grade)
-        {
-            AppDriver.CleanPhone();
-            AppDriver.ResetServer();
-            AppDriver.Server.SetGrade(AppDriver.User, grade);
-            var app = new AppDriver().Launch();
-            app.Type("account", AppDriver.User);
-            app.Type("password", AppDriver.Password);
-            app.Tap("loginButton");
-            return app;
-        }
 
         static void When(AppDriver app, string pivot, string at)
         {

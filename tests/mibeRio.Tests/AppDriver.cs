@@ -85,11 +85,13 @@ namespace mibeRio.Tests
         }
 
         /// <summary>A clean phone and a freshly seeded server, the app launched, logged in with the seed's user and
-        /// downloaded: the app ends on the accounting page, as after a first login.</summary>
-        public static AppDriver LoggedIn()
+        /// downloaded: the app ends on the accounting page, as after a first login. A grade is set by the
+        /// test's own call on the server's store.</summary>
+        public static AppDriver LoggedIn(string grade = null)
         {
             CleanPhone();
             ResetServer();
+            if (grade != null) Server.SetGrade(User, grade);
             var app = new AppDriver().Launch();
             app.Type("account", User);
             app.Type("password", Password);

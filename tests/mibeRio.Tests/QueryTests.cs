@@ -74,18 +74,6 @@ namespace mibeRio.Tests
             }
         }
 
-        /// <summary>AppDriver.LoggedIn for a member of the given grade, set by the test's own call on the server.</summary>
-        static AppDriver LoggedIn(string grade)
-        {
-            AppDriver.CleanPhone();
-            AppDriver.ResetServer();
-            AppDriver.Server.SetGrade(AppDriver.User, grade);
-            var app = new AppDriver().Launch();
-            app.Type("account", AppDriver.User);
-            app.Type("password", AppDriver.Password);
-            app.Tap("loginButton");
-            return app;
-        }
 
         [Fact]
         public void QueryOnThePhoneListsTheRecordsOfTheRange()
@@ -162,7 +150,7 @@ namespace mibeRio.Tests
         [Fact]
         public void EditingACloudRecordSendsItAndItsPhotoToTheServer()
         {
-            var app = LoggedIn("V");
+            var app = AppDriver.LoggedIn("V");
             Query(app, 1);
 
             app.Pick("FirstListBox", 1);
@@ -276,7 +264,7 @@ namespace mibeRio.Tests
         [Fact]
         public void AVipSeesThePhotoOfAPhoneRecord()
         {
-            var app = LoggedIn("V");
+            var app = AppDriver.LoggedIn("V");
             Record(app, "120");
             var book = Book();
             book[0].pphoto = "UMPhoto" + book[0].uid + ".jpg";
