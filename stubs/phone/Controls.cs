@@ -67,36 +67,13 @@ namespace System.Windows.Controls
     {
         public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
-        public static void SetRow(UIElement e, int v) { }
-        public static void SetColumn(UIElement e, int v) { }
     }
 
     public class StackPanel : Panel { public Orientation Orientation { get; set; } }
-    public class Canvas : Panel
-    {
-        public static void SetLeft(UIElement e, double v) { }
-        public static void SetTop(UIElement e, double v) { }
-    }
-
-    [ContentProperty("Child")]
-    public class Border : FrameworkElement
-    {
-        UIElement child;
-        public UIElement Child { get { return child; } set { child = value; Adopt(value); } }
-        public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        internal override IEnumerable<object> LogicalChildren() { if (child != null) yield return child; }
-    }
-
     public class Control : FrameworkElement
     {
         public bool IsEnabled { get; set; } = true;
-        public Brush Foreground { get; set; }
         public Brush Background { get; set; }
-        public double FontSize { get; set; }
-        public FontFamily FontFamily { get; set; }
-        public bool IsTabStop { get; set; }
         public bool Focus() { return true; }
     }
 
@@ -109,10 +86,7 @@ namespace System.Windows.Controls
         internal override string Show() { return content as string; }
     }
 
-    public class ScrollViewer : ContentControl
-    {
-        public void ScrollToVerticalOffset(double offset) { }
-    }
+    public class ScrollViewer : ContentControl { }
 
     public class UserControl : ContentControl { }
 
@@ -127,8 +101,6 @@ namespace System.Windows.Controls
 
     public class HyperlinkButton : ButtonBase
     {
-        public Uri NavigateUri { get; set; }
-        public string TargetName { get; set; }
     }
 
     public class ToggleButton : ButtonBase
@@ -151,19 +123,13 @@ namespace System.Windows.Controls
     }
 
     public class CheckBox : ToggleButton { }
-    public class RadioButton : ToggleButton { public string GroupName { get; set; } }
 
     public class TextBlock : FrameworkElement
     {
         public string Text { get; set; }
         public TextWrapping TextWrapping { get; set; }
-        public Brush Foreground { get; set; }
-        public double FontSize { get; set; }
-        public FontFamily FontFamily { get; set; }
         internal override string Show() { return Text; }
     }
-
-    public class InputScope { }
 
     public class TextBox : Control
     {
@@ -180,33 +146,13 @@ namespace System.Windows.Controls
                 if (TextChanged != null) TextChanged(this, new TextChangedEventArgs());
             }
         }
-        public bool IsReadOnly { get; set; }
-        public int MaxLength { get; set; }
-        public TextWrapping TextWrapping { get; set; }
-        public bool AcceptsReturn { get; set; }
-        public InputScope InputScope { get; set; }
-        public int SelectionStart { get; set; }
-        public int SelectionLength { get; set; }
-        public void SelectAll() { }
-        public void Select(int start, int length) { }
         internal override string Show() { return text; }
     }
 
     public class PasswordBox : Control
     {
         string password = "";
-        public event RoutedEventHandler PasswordChanged;
-        public string Password
-        {
-            get { return password; }
-            set
-            {
-                value = value ?? "";
-                if (password == value) return;
-                password = value;
-                if (PasswordChanged != null) PasswordChanged(this, new RoutedEventArgs());
-            }
-        }
+        public string Password { get { return password; } set { password = value ?? ""; } }
         internal override string Show() { return new string('*', password.Length); }
     }
 
@@ -224,7 +170,6 @@ namespace System.Windows.Controls
         IEnumerable itemsSource;
         public ItemCollection Items { get; }
         public DataTemplate ItemTemplate { get; set; }
-        public string DisplayMemberPath { get; set; }
         /// <summary>The row built for each item: the template's tree with the item as its DataContext.</summary>
         internal readonly List<FrameworkElement> rows = new List<FrameworkElement>();
 
@@ -271,7 +216,6 @@ namespace System.Windows.Controls
             var item = View[i];
             if (i < rows.Count && rows[i] != item) return PhoneStub.Screen.Texts(rows[i]);
             if (item is FrameworkElement fe) return PhoneStub.Screen.Texts(fe);
-            if (!string.IsNullOrEmpty(DisplayMemberPath)) return Convert.ToString(Binding.Eval(item, DisplayMemberPath));
             return Convert.ToString(item);
         }
     }
@@ -308,24 +252,17 @@ namespace System.Windows.Controls
         }
     }
 
-    public class ListBox : Selector
-    {
-        public void ScrollIntoView(object item) { }
-    }
-
-    public class ListBoxItem : ContentControl { }
+    public class ListBox : Selector { }
 
     public class Image : FrameworkElement
     {
         public ImageSource Source { get; set; }
-        public Stretch Stretch { get; set; }
         internal override string Show() { return Source == null ? null : Source.ToString(); }
     }
 
     public class ProgressBar : Control
     {
         public double Value { get; set; }
-        public double Minimum { get; set; }
         public double Maximum { get; set; } = 100;
         public bool IsIndeterminate { get; set; }
         internal override string Show() { return Value + "/" + Maximum; }
@@ -336,8 +273,6 @@ namespace System.Windows.Shapes
 {
     public class Rectangle : FrameworkElement
     {
-        public System.Windows.Media.Brush Fill { get; set; }
-        public System.Windows.Media.Brush Stroke { get; set; }
     }
 }
 

@@ -20,7 +20,6 @@ namespace System.Device.Location
     public class GeoPosition<T>
     {
         public T Location { get; set; }
-        public DateTimeOffset Timestamp { get; set; }
     }
 
     public class GeoPositionChangedEventArgs<T> : EventArgs
@@ -39,7 +38,6 @@ namespace System.Device.Location
     {
         public event EventHandler<GeoPositionChangedEventArgs<GeoCoordinate>> PositionChanged;
         public event EventHandler<GeoPositionStatusChangedEventArgs> StatusChanged;
-        public double MovementThreshold { get; set; }
         public GeoPositionStatus Status { get; private set; }
         public GeoPosition<GeoCoordinate> Position { get; private set; }
 
@@ -70,7 +68,7 @@ namespace System.Device.Location
         void Fix(double lat, double lng)
         {
             SetStatus(GeoPositionStatus.Ready);
-            Position = new GeoPosition<GeoCoordinate> { Location = new GeoCoordinate(lat, lng), Timestamp = DateTimeOffset.Now };
+            Position = new GeoPosition<GeoCoordinate> { Location = new GeoCoordinate(lat, lng) };
             var p = Position;
             Handset.Dispatcher.Post(() => { if (PositionChanged != null) PositionChanged(this, new GeoPositionChangedEventArgs<GeoCoordinate>(p)); });
         }

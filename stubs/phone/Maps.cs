@@ -35,9 +35,6 @@ namespace Microsoft.Phone.Controls.Maps
         double zoomLevel = 1;
         public MapLayerCollection Children { get; }
         public Visibility ZoomBarVisibility { get; set; }
-        public Visibility ScaleVisibility { get; set; }
-        public object CredentialsProvider { get; set; }
-        public event EventHandler<MapEventArgs> ViewChangeStart;
         public event EventHandler<MapEventArgs> ViewChangeEnd;
 
         public Map() { Children = new MapLayerCollection(this); }
@@ -48,7 +45,6 @@ namespace Microsoft.Phone.Controls.Maps
         /// <summary>A view change ends on the UI queue, as the control's animation does.</summary>
         void ViewChanged()
         {
-            if (ViewChangeStart != null) ViewChangeStart(this, new MapEventArgs());
             Handset.Dispatcher.Post(() => { if (ViewChangeEnd != null) ViewChangeEnd(this, new MapEventArgs()); });
         }
 

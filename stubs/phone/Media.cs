@@ -3,8 +3,6 @@ using System;
 
 namespace System.Windows.Media
 {
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
-
     public struct Color
     {
         public byte A, R, G, B;
@@ -13,13 +11,8 @@ namespace System.Windows.Media
 
     public static class Colors
     {
-        public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
         public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
-        public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
-        public static Color Blue { get { return Color.FromArgb(255, 0, 0, 255); } }
         public static Color Green { get { return Color.FromArgb(255, 0, 128, 0); } }
-        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
-        public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
     }
 
     public class Brush { }
@@ -30,25 +23,16 @@ namespace System.Windows.Media
         public SolidColorBrush(Color c) { Color = c; }
     }
 
-    public class FontFamily
-    {
-        public string Source { get; }
-        public FontFamily(string source) { Source = source; }
-    }
-
     public class ImageSource { }
 }
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None, DelayCreation, IgnoreImageCache, BackgroundCreation }
-
     public class BitmapSource : ImageSource { }
 
     public partial class BitmapImage : BitmapSource
     {
         public Uri UriSource { get; set; }
-        public BitmapCreateOptions CreateOptions { get; set; }
         public BitmapImage() { }
         /// <summary>App art: only the address is kept.</summary>
         public BitmapImage(Uri uri) { UriSource = uri; }

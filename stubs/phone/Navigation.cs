@@ -43,7 +43,6 @@ namespace System.Windows.Navigation
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame f) { frame = f; }
         public bool Navigate(Uri source) { return frame.Navigate(source); }
         public void GoBack() { frame.GoBack(); }
-        public bool CanGoBack { get { return frame.CanGoBack; } }
     }
 }
 
@@ -65,14 +64,9 @@ namespace System.Windows.Controls
 
 namespace Microsoft.Phone.Controls
 {
-    public enum SupportedPageOrientation { Portrait, Landscape, PortraitOrLandscape }
-    public enum PageOrientation { None, Portrait, Landscape, PortraitUp, LandscapeLeft, LandscapeRight }
-
     public class PhoneApplicationPage : Page
     {
         public IApplicationBar ApplicationBar { get; set; }
-        public SupportedPageOrientation SupportedOrientations { get; set; }
-        public PageOrientation Orientation { get; set; }
         protected virtual void OnBackKeyPress(CancelEventArgs e) { }
         internal void BackKeyPress(CancelEventArgs e) { OnBackKeyPress(e); }
     }

@@ -18,15 +18,11 @@ namespace Microsoft.Phone.Shell
         event EventHandler Click;
     }
 
-    public interface IApplicationBarIconButton : IApplicationBarMenuItem
-    {
-        Uri IconUri { get; set; }
-    }
+    public interface IApplicationBarIconButton : IApplicationBarMenuItem { }
 
     public interface IApplicationBar
     {
         bool IsVisible { get; set; }
-        bool IsMenuEnabled { get; set; }
         ApplicationBarMode Mode { get; set; }
         IList Buttons { get; }
         IList MenuItems { get; }
@@ -42,20 +38,13 @@ namespace Microsoft.Phone.Shell
         internal void RaiseClick() { if (IsEnabled && Click != null) Click(this, EventArgs.Empty); }
     }
 
-    public class ApplicationBarIconButton : ApplicationBarMenuItem, IApplicationBarIconButton
-    {
-        public Uri IconUri { get; set; }
-        public ApplicationBarIconButton() { }
-        public ApplicationBarIconButton(Uri iconUri) { IconUri = iconUri; }
-    }
+    public class ApplicationBarIconButton : ApplicationBarMenuItem, IApplicationBarIconButton { }
 
     [ContentProperty("Buttons")]
     public class ApplicationBar : IApplicationBar
     {
         public bool IsVisible { get; set; } = true;
-        public bool IsMenuEnabled { get; set; } = true;
         public ApplicationBarMode Mode { get; set; }
-        public double Opacity { get; set; }
         public IList Buttons { get; } = new List<object>();
         public IList MenuItems { get; } = new List<object>();
     }

@@ -17,7 +17,6 @@ namespace Microsoft.Phone.Tasks
     public class PhotoResult : TaskEventArgs
     {
         public Stream ChosenPhoto { get; set; }
-        public string OriginalFileName { get; set; }
     }
 
     public abstract class PhotoTask
@@ -32,7 +31,7 @@ namespace Microsoft.Phone.Tasks
             var path = (Handset.Answer("") ?? "").Trim();
             var result = new PhotoResult { TaskResult = TaskResult.Cancel };
             if (path.Length > 0 && File.Exists(path))
-                result = new PhotoResult { TaskResult = TaskResult.OK, ChosenPhoto = new MemoryStream(File.ReadAllBytes(path)), OriginalFileName = path };
+                result = new PhotoResult { TaskResult = TaskResult.OK, ChosenPhoto = new MemoryStream(File.ReadAllBytes(path)) };
             else if (path.Length > 0)
                 Handset.Print("[" + What + "] no such file: " + path);
             Handset.Dispatcher.Post(() => { if (Completed != null) Completed(this, result); });
@@ -41,9 +40,6 @@ namespace Microsoft.Phone.Tasks
 
     public class PhotoChooserTask : PhotoTask
     {
-        public bool ShowCamera { get; set; }
-        public int PixelWidth { get; set; }
-        public int PixelHeight { get; set; }
         protected override string What { get { return "PhotoChooserTask"; } }
     }
 
@@ -55,7 +51,6 @@ namespace Microsoft.Phone.Tasks
     public class EmailComposeTask
     {
         public string To { get; set; }
-        public string Cc { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
         public void Show() { Handset.Print("[EmailComposeTask] to " + To + ", subject \"" + Subject + "\", body \"" + Body + "\""); }
@@ -69,7 +64,6 @@ namespace Microsoft.Phone.Tasks
     public class WebBrowserTask
     {
         public Uri Uri { get; set; }
-        public string URL { get { return Uri == null ? null : Uri.ToString(); } set { Uri = new Uri(value); } }
         public void Show() { Handset.Print("[WebBrowserTask] opens the browser at " + Uri); }
     }
 }

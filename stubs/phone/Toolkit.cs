@@ -32,7 +32,6 @@ namespace Microsoft.Phone.Controls
     {
         public DataTemplate FullModeItemTemplate { get; set; }
         public string Header { get; set; }
-        public string FullModeHeader { get; set; }
         public ListPicker() { Items.changed += () => { if (SelectedIndex < 0 && View.Count > 0) SelectedIndex = 0; }; }
         internal override void OnItemsChanged()
         {
@@ -88,7 +87,7 @@ namespace Microsoft.Phone.Controls
     }
 
     [ContentProperty("Items")]
-    public class ContextMenu : ItemsControl { public bool IsOpen { get; set; } }
+    public class ContextMenu : ItemsControl { }
 
     public class MenuItem : ButtonBase
     {
@@ -98,13 +97,9 @@ namespace Microsoft.Phone.Controls
 
     public static class ContextMenuService
     {
-        internal static readonly System.Runtime.CompilerServices.ConditionalWeakTable<DependencyObject, ContextMenu> menus =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<DependencyObject, ContextMenu>();
         public static void SetContextMenu(DependencyObject element, ContextMenu menu)
         {
-            menus.AddOrUpdate(element, menu);
             if (element is FrameworkElement fe) { fe.extra.Add(menu); fe.Adopt(menu); }
         }
-        public static ContextMenu GetContextMenu(DependencyObject element) { return menus.TryGetValue(element, out var m) ? m : null; }
     }
 }

@@ -11,48 +11,21 @@ namespace System.Windows
 {
     public enum Visibility { Visible, Collapsed }
     public enum TextWrapping { NoWrap, Wrap }
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum MessageBoxButton { OK, OKCancel }
     public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
     public class RoutedEventArgs : EventArgs { public object OriginalSource { get; set; } }
 
-    public struct Thickness
-    {
-        public double Left, Top, Right, Bottom;
-        public Thickness(double u) { Left = Top = Right = Bottom = u; }
-        public Thickness(double l, double t, double r, double b) { Left = l; Top = t; Right = r; Bottom = b; }
-    }
-
-    public struct Point
-    {
-        public double X { get; set; }
-        public double Y { get; set; }
-        public Point(double x, double y) : this() { X = x; Y = y; }
-    }
-
-    public struct Size
-    {
-        public double Width { get; set; }
-        public double Height { get; set; }
-        public Size(double w, double h) : this() { Width = w; Height = h; }
-    }
-
     public class DependencyObject
     {
         public Dispatcher Dispatcher { get { return Deployment.Current.Dispatcher; } }
     }
 
-    public class Style { }
-
     public partial class UIElement : DependencyObject
     {
         Visibility visibility;
         public Visibility Visibility { get { return visibility; } set { visibility = value; } }
-        public double Opacity { get; set; }
-        public bool IsHitTestVisible { get; set; }
         public event EventHandler<System.Windows.Input.GestureEventArgs> Tap;
         internal bool HasTap { get { return Tap != null; } }
         internal bool RaiseTap()
@@ -61,7 +34,6 @@ namespace System.Windows
             Tap(this, new System.Windows.Input.GestureEventArgs());
             return true;
         }
-        public UIElement() { Opacity = 1; IsHitTestVisible = true; }
     }
 
     public partial class FrameworkElement : UIElement
@@ -74,21 +46,11 @@ namespace System.Windows
         public string Name { get; set; }
         public ResourceDictionary Resources { get; } = new ResourceDictionary();
         public object Tag { get; set; }
-        public Style Style { get; set; }
-        public double Width { get; set; }
         public double Height { get; set; }
-        public double ActualWidth { get { return double.IsNaN(Width) ? 480 : Width; } }
-        public double ActualHeight { get { return double.IsNaN(Height) ? 800 : Height; } }
-        public double MinHeight { get; set; }
-        public double MaxHeight { get; set; }
-        public Thickness Margin { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; }
-        public VerticalAlignment VerticalAlignment { get; set; }
         public FrameworkElement Parent { get; internal set; }
         public event RoutedEventHandler Loaded;
-        public event RoutedEventHandler Unloaded;
 
-        public FrameworkElement() { Width = double.NaN; Height = double.NaN; }
+        public FrameworkElement() { Height = double.NaN; }
 
         public object DataContext
         {
@@ -124,12 +86,9 @@ namespace System.Windows
         }
 
         internal void RaiseLoaded() { if (Loaded != null) Loaded(this, new RoutedEventArgs()); }
-        internal void RaiseUnloaded() { if (Unloaded != null) Unloaded(this, new RoutedEventArgs()); }
 
         /// <summary>The value the text screen shows for this element, or null.</summary>
         internal virtual string Show() { return null; }
-
-        public void UpdateLayout() { }
     }
 
     public class Binding

@@ -6,11 +6,9 @@ using PhoneStub;
 
 namespace Microsoft.Xna.Framework.Media
 {
-    public class Picture { public string Name { get; internal set; } }
-
     public class MediaLibrary : IDisposable
     {
-        public Picture SavePicture(string name, byte[] imageBuffer)
+        public void SavePicture(string name, byte[] imageBuffer)
         {
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -18,7 +16,6 @@ namespace Microsoft.Xna.Framework.Media
                 using (var s = new IsolatedStorageFileStream("MediaLibrary/" + name, FileMode.Create, store)) s.Write(imageBuffer, 0, imageBuffer.Length);
             }
             Handset.Print("[MediaLibrary] saved picture " + name + " (" + imageBuffer.Length + " bytes)");
-            return new Picture { Name = name };
         }
 
         public void Dispose() { }

@@ -140,15 +140,15 @@ namespace mibeRio.Tests
             Assert.Equal("版本 1.0.0.0", app.Find<TextBlock>("softVersion").Text);
             app.Tap("emailLink");
             Assert.True(app.Said("[EmailComposeTask] to " + ClassMainData.sysAdminEmail));
-            app.Tap("reviewPanel");
+            app.Tap("reviewLink");
             Assert.True(app.Said("[MarketplaceReviewTask]"));
-            app.Tap("serviceTermPanel");
+            app.Tap("serviceTermLink");
             Assert.Equal(ClassMainData.miberioServiceTermWebUrl, Address(app));
             app.Back();
-            app.Tap("privacyPanel");
+            app.Tap("privacyLink");
             Assert.Equal(ClassMainData.miberioPrivacyWebUrl, Address(app));
             app.Back();
-            app.Tap("locationPrivacyPanel");
+            app.Tap("locationPrivacyLink");
             Assert.Equal("locationPrivacy", app.Page.GetType().Name);
         }
 
