@@ -67,15 +67,21 @@ namespace PhoneStub
                 sb.AppendLine(e.Name + " [" + e.GetType().Name + "]: " + v);
             }
             foreach (var t in Walk(page).Skip(1))
-                if (t.Item2 && string.IsNullOrEmpty(t.Item1.Name) && t.Item1 is ButtonBase b && b.Content is string c && t.Item1.Parent is Panel)
+                if (t.Item2 && string.IsNullOrEmpty(t.Item1.Name) && t.Item1 is ButtonBase b && b.Content is string c && t.Item1.Parent is Panel && !InRow(t.Item1))
                     sb.AppendLine("(button) " + c);
             var bar = page.ApplicationBar;
             if (bar != null && bar.IsVisible)
             {
-                sb.AppendLine("app bar: " + string.Join(" | ", bar.Buttons.OfType<IApplicationBarMenuItem>().Select(Item)));
+                if (bar.Buttons.Count > 0) sb.AppendLine("app bar: " + string.Join(" | ", bar.Buttons.OfType<IApplicationBarMenuItem>().Select(Item)));
                 if (bar.MenuItems.Count > 0) sb.AppendLine("menu: " + string.Join(" | ", bar.MenuItems.OfType<IApplicationBarMenuItem>().Select(Item)));
             }
             return sb.ToString().TrimEnd();
+        }
+
+        static bool InRow(FrameworkElement e)
+        {
+            for (var p = e.Parent; p != null; p = p.Parent) if (p is ItemsControl) return true;
+            return false;
         }
 
         static string Item(IApplicationBarMenuItem m) { return m.IsEnabled ? m.Text : "(" + m.Text + ")"; }
