@@ -33,7 +33,7 @@ namespace System.Windows.Controls
     /// <summary>Children of a panel or items of a list: adding one gives it its parent and its bindings.</summary>
     public class ElementList<T> : Collection<T>
     {
-        readonly FrameworkElement owner;
+        internal readonly FrameworkElement owner;
         internal Action changed;
         public ElementList(FrameworkElement owner) { this.owner = owner; }
         protected override void InsertItem(int index, T item) { base.InsertItem(index, item); owner.Adopt(item); if (changed != null) changed(); }
@@ -45,10 +45,9 @@ namespace System.Windows.Controls
     public class UIElementCollection : ElementList<UIElement> { public UIElementCollection(FrameworkElement o) : base(o) { } }
     public class ItemCollection : ElementList<object>
     {
-        readonly FrameworkElement o;
-        public ItemCollection(FrameworkElement o) : base(o) { this.o = o; }
+        public ItemCollection(FrameworkElement o) : base(o) { }
         /// <summary>With ItemsSource set, Items reads the source's items, as in Silverlight.</summary>
-        public new object this[int index] { get { var c = o as ItemsControl; return c != null && c.ItemsSource != null ? c.View[index] : base[index]; } }
+        public new object this[int index] { get { var c = owner as ItemsControl; return c != null && c.ItemsSource != null ? c.View[index] : base[index]; } }
     }
 
     public class RowDefinition { public object Height { get; set; } }

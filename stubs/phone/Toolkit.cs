@@ -20,7 +20,6 @@ namespace Microsoft.Phone.Controls
             var sel = SelectedItem;
             return sel == null ? all : all.Where(i => i == sel);
         }
-        internal IEnumerable<object> AllItems { get { return Items; } }
     }
 
     public class PivotItem : ContentControl
@@ -32,7 +31,6 @@ namespace Microsoft.Phone.Controls
     {
         public DataTemplate FullModeItemTemplate { get; set; }
         public string Header { get; set; }
-        public ListPicker() { Items.changed += () => { if (SelectedIndex < 0 && View.Count > 0) SelectedIndex = 0; }; }
         internal override void OnItemsChanged()
         {
             base.OnItemsChanged();

@@ -72,14 +72,11 @@ namespace PhoneStub
         /// <summary>Builds the element; root is the object whose methods take the events and whose scope takes the names.</summary>
         internal static object Build(XElement el, object root, object instance)
         {
-            var type = FindType(el.Name);
-            if (type == typeof(string)) return el.Value;
-            var obj = instance ?? Activator.CreateInstance(type);
-            var scope = (instance != null ? instance : obj) as FrameworkElement;
-            if (root == null) root = obj;
             var names = new Dictionary<string, object>();
-            Fill(el, obj, root, names);
-            if (scope != null) scope.names = names;
+            var obj = instance;
+            if (obj == null) obj = Value(el, root, names);
+            else Fill(el, obj, root, names);
+            if (obj is FrameworkElement scope) scope.names = names;
             return obj;
         }
 
@@ -136,7 +133,7 @@ namespace PhoneStub
                 if (dot > 0)
                 {
                     var prop = type.GetProperty(child.Name.LocalName.Substring(dot + 1));
-                    var owner = dot > 0 ? FindType(XName.Get(child.Name.LocalName.Substring(0, dot), child.Name.NamespaceName)) : null;
+                    var owner = FindType(XName.Get(child.Name.LocalName.Substring(0, dot), child.Name.NamespaceName));
                     foreach (var inner in child.Elements())
                     {
                         var value = Value(inner, root, names);
@@ -207,7 +204,7 @@ namespace PhoneStub
                     return new System.Windows.Media.Imaging.BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
             }
             catch (FormatException) { }
-            return t.IsValueType ? null : null;
+            return null;
         }
     }
 }
