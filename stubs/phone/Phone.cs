@@ -22,6 +22,7 @@ namespace PhoneStub
         /// <summary>The user's next answer to a dialog or chooser; null when there is none.</summary>
         public static Func<string> ReadAnswer = () => null;
         public static bool Closed { get; private set; }
+        static bool watchingHttp;
 
         public static Dispatcher Dispatcher { get { return Deployment.Current.Dispatcher; } }
 
@@ -38,6 +39,7 @@ namespace PhoneStub
             Dispatcher.Clear();
             PositionFix = null;
             Dispatcher.thread = Thread.CurrentThread;
+            if (!watchingHttp) { watchingHttp = true; HttpRequestWatch.Start(Dispatcher); }
             SynchronizationContext.SetSynchronizationContext(new PhoneSynchronizationContext(Dispatcher));
             Closed = false;
         }

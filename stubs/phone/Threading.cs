@@ -2,6 +2,7 @@
 // SynchronizationContext that posts WebClient completions back to the UI queue.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 
 namespace System.Windows.Threading
@@ -84,6 +85,30 @@ namespace System.Windows.Threading
         }
 
         internal void Fire() { if (Tick != null) Tick(this, EventArgs.Empty); }
+    }
+
+    /// <summary>Counts each HTTP request in flight as an operation of the dispatcher: HttpWebRequest's Begin/End calls,
+    /// unlike WebClient, start no operation on the SynchronizationContext.</summary>
+    internal sealed class HttpRequestWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        readonly Dispatcher dispatcher;
+        HttpRequestWatch(Dispatcher d) { dispatcher = d; }
+        internal static void Start(Dispatcher d) { DiagnosticListener.AllListeners.Subscribe(new HttpRequestWatch(d)); }
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut", StringComparison.Ordinal));
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            if (e.Key.EndsWith(".Start", StringComparison.Ordinal)) dispatcher.OperationChanged(1);
+            else if (e.Key.EndsWith(".Stop", StringComparison.Ordinal)) dispatcher.OperationChanged(-1);
+        }
+
+        public void OnCompleted() { }
+        public void OnError(Exception error) { }
     }
 
     /// <summary>Posts to the UI queue and counts asynchronous operations (WebClient starts one per call).</summary>
