@@ -156,7 +156,7 @@ namespace mibeRio.commonClass
                 {
                     foreach (string appfile in appfiles)
                     {
-                        if (appfile.IndexOf(defaultFileName) == 0)  // 剔除檔名中以 UMPhoto 開頭的檔題
+                        if (appfile.TrimStart('\\').IndexOf(defaultFileName) == 0)  // 剔除檔名中以 UMPhoto 開頭的檔題
                         {
                             try
                             {

@@ -8,14 +8,108 @@ namespace mibeRio.commonClass
     /// </summary>
     public class ItemViewModel : INotifyPropertyChanged
     {
-        private string _lineOne, _lineTwo, _lineThree, _lineFour, _lineFive, _lineSix;
+        private string _lineOne;
+        private string _lineTwo;
+        private string _lineThree;
+        private string _lineFour;
+        private string _lineFive;
+        private string _lineSix;
 
-        public string LineOne { get { return _lineOne; } set { _lineOne = value; NotifyPropertyChanged("LineOne"); } }
-        public string LineTwo { get { return _lineTwo; } set { _lineTwo = value; NotifyPropertyChanged("LineTwo"); } }
-        public string LineThree { get { return _lineThree; } set { _lineThree = value; NotifyPropertyChanged("LineThree"); } }
-        public string LineFour { get { return _lineFour; } set { _lineFour = value; NotifyPropertyChanged("LineFour"); } }
-        public string LineFive { get { return _lineFive; } set { _lineFive = value; NotifyPropertyChanged("LineFive"); } }
-        public string LineSix { get { return _lineSix; } set { _lineSix = value; NotifyPropertyChanged("LineSix"); } }
+        public string LineOne
+        {
+            get
+            {
+                return _lineOne;
+            }
+            set
+            {
+                if (value != _lineOne)
+                {
+                    _lineOne = value;
+                    NotifyPropertyChanged("LineOne");
+                }
+            }
+        }
+
+        public string LineTwo
+        {
+            get
+            {
+                return _lineTwo;
+            }
+            set
+            {
+                if (value != _lineTwo)
+                {
+                    _lineTwo = value;
+                    NotifyPropertyChanged("LineTwo");
+                }
+            }
+        }
+
+        public string LineThree
+        {
+            get
+            {
+                return _lineThree;
+            }
+            set
+            {
+                if (value != _lineThree)
+                {
+                    _lineThree = value;
+                    NotifyPropertyChanged("LineThree");
+                }
+            }
+        }
+
+        public string LineFour
+        {
+            get
+            {
+                return _lineFour;
+            }
+            set
+            {
+                if (value != _lineFour)
+                {
+                    _lineFour = value;
+                    NotifyPropertyChanged("LineFour");
+                }
+            }
+        }
+
+        public string LineFive
+        {
+            get
+            {
+                return _lineFive;
+            }
+            set
+            {
+                if (value != _lineFive)
+                {
+                    _lineFive = value;
+                    NotifyPropertyChanged("LineFive");
+                }
+            }
+        }
+
+        public string LineSix
+        {
+            get
+            {
+                return _lineSix;
+            }
+            set
+            {
+                if (value != _lineSix)
+                {
+                    _lineSix = value;
+                    NotifyPropertyChanged("LineSix");
+                }
+            }
+        }
 
         public event PropertyChangedEventHandler PropertyChanged;
         protected void NotifyPropertyChanged(string propertyName)
@@ -34,12 +128,73 @@ namespace mibeRio.commonClass
     /// </summary>
     public class ItemViewImageModel : ItemViewModel
     {
-        private string _lineSeven, _lineEight, _lineNight;
+        private string _lineSeven;
+        private string _lineEight;
+        private string _lineNight;
         private System.Windows.Media.Imaging.BitmapImage _lineImg;
 
-        public string LineSeven { get { return _lineSeven; } set { _lineSeven = value; NotifyPropertyChanged("LineSeven"); } }
-        public string LineEight { get { return _lineEight; } set { _lineEight = value; NotifyPropertyChanged("LineEight"); } }
-        public string LineNight { get { return _lineNight; } set { _lineNight = value; NotifyPropertyChanged("LineNight"); } }
-        public System.Windows.Media.Imaging.BitmapImage LineImg { get { return _lineImg; } set { _lineImg = value; NotifyPropertyChanged("LineImg"); } }
+        public string LineSeven
+        {
+            get
+            {
+                return _lineSeven;
+            }
+            set
+            {
+                if (value != _lineSeven)
+                {
+                    _lineSeven = value;
+                    NotifyPropertyChanged("LineSeven");
+                }
+            }
+        }
+
+        public string LineEight
+        {
+            get
+            {
+                return _lineEight;
+            }
+            set
+            {
+                if (value != _lineEight)
+                {
+                    _lineEight = value;
+                    NotifyPropertyChanged("LineEight");
+                }
+            }
+        }
+
+        public string LineNight
+        {
+            get
+            {
+                return _lineNight;
+            }
+            set
+            {
+                if (value != _lineNight)
+                {
+                    _lineNight = value;
+                    NotifyPropertyChanged("LineNight");
+                }
+            }
+        }
+
+        public System.Windows.Media.Imaging.BitmapImage LineImg
+        {
+            get
+            {
+                return _lineImg;
+            }
+            set
+            {
+                if (value != _lineImg)
+                {
+                    _lineImg = value;
+                    NotifyPropertyChanged("LineImg");
+                }
+            }
+        }
     }
 }

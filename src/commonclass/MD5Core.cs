@@ -5,7 +5,7 @@ using System.Text;
 namespace mibeRio.commonClass
 {
     /// <summary>
-    /// MD5 of a string, as upper-case hex. The hashing is .NET's own.
+    /// MD5 of a string, as upper-case hex.
     /// </summary>
     public static class MD5Core
     {

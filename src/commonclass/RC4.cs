@@ -20,18 +20,25 @@ namespace mibeRio.commonClass
             byte[] k = isKeyHex ? Convert.FromHexString(key) : Encoding.UTF8.GetBytes(key);
             byte[] d = isDataHex ? Convert.FromHexString(data) : Encoding.UTF8.GetBytes(data);
             byte[] s = new byte[256];
-            for (int i = 0; i < 256; i++) s[i] = (byte)i;
+            for (int i = 0; i < 256; i++)
+            {
+                s[i] = (byte)i;
+            }
             for (int i = 0, j = 0; i < 256; i++)
             {
                 j = (j + s[i] + k[i % k.Length]) & 255;
-                byte t = s[i]; s[i] = s[j]; s[j] = t;
+                byte t = s[i];
+                s[i] = s[j];
+                s[j] = t;
             }
             byte[] output = new byte[d.Length];
             for (int n = 0, i = 0, j = 0; n < d.Length; n++)
             {
                 i = (i + 1) & 255;
                 j = (j + s[i]) & 255;
-                byte t = s[i]; s[i] = s[j]; s[j] = t;
+                byte t = s[i];
+                s[i] = s[j];
+                s[j] = t;
                 output[n] = (byte)(d[n] ^ s[(s[i] + s[j]) & 255]);
             }
             return Convert.ToHexString(output).ToLowerInvariant();

@@ -351,7 +351,7 @@ namespace mibeRio.pages
                     {
                         xxx = "修改";
                     }
-                    MessageBox.Show(string.Format("{0}收藏的地點已經完成", xxx) , "通知訊息", MessageBoxButton.OK);
+                    MessageBox.Show(string.Format("{0}日記已經完成", xxx) , "通知訊息", MessageBoxButton.OK);
                     this.NavigationService.GoBack();
                 }
             }

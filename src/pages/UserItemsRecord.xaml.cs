@@ -169,7 +169,7 @@ namespace mibeRio.pages
         {
             if (ptopid == "1" || ptopid == "2" || ptopid == "23")
             {
-                if (uid == "")
+                if (uid == "" || uid == "-1")
                 {
                     ouui.urAction = "NEW";
                     // From here on, uid "-1" marks a new record. The refresh handlers read it to
@@ -200,7 +200,7 @@ namespace mibeRio.pages
             }
             else
             {
-                if (uid == "")
+                if (uid == "" || uid == "-1")
                 {
                     ouui.urAction = "NEW";
                     uid = "-1";

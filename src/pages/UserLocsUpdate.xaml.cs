@@ -123,7 +123,19 @@ namespace mibeRio.pages
                     using (MemoryStream stream2 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(e.Result)))
                     {   
                         DataContractJsonSerializer ser1 = new DataContractJsonSerializer(typeof(ClassupdateUserLoc));
-                        ouul =(ClassupdateUserLoc)ser1.ReadObject(stream2);
+                        ClassupdateUserLoc result = (ClassupdateUserLoc)ser1.ReadObject(stream2);
+                        if (result.success_text == "ok")
+                        {
+                            oud.ReadDefinition();
+                            oud.Items.Find(node => node.location == ouul.location).ifuse = ouul.ifuse;
+                            oud.writeFile();
+                            MessageBox.Show("更新地點已經完成", "通知訊息", MessageBoxButton.OK);
+                            NavigationService.GoBack();
+                        }
+                        else
+                        {
+                            MessageBox.Show(result.error_text, "錯誤訊息", MessageBoxButton.OK);
+                        }
                     }
                 }
             }

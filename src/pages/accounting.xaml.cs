@@ -325,15 +325,15 @@ namespace mibeRio.pages
                         }
                     }
 
-                    // Moves off the blank row to the first real entry, but never overrides a real
-                    // selection.
-                    if (vmItemsMain.Items.Count > 1)
-                    {
-                        if (expense_ptopid.SelectedIndex == 0)
-                        {
-                            expense_ptopid.SelectedIndex = 1;
-                        }
+                }
 
+                // Moves off the blank row to the first real entry, but never overrides a real
+                // selection.
+                if (vmItemsMain.Items.Count > 1)
+                {
+                    if (expense_ptopid.SelectedIndex == 0)
+                    {
+                        expense_ptopid.SelectedIndex = 1;
                     }
 
                 }
@@ -3289,25 +3289,33 @@ namespace mibeRio.pages
         }
         #endregion expense_ztime_ValueChanged end
 
+        #region income_zdate_ValueChanged start
         private void income_zdate_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
         {
             Settings.userBookNode_Income.Value.zdate = income_zdate.Value.Value.ToString("yyyy-MM-dd");
         }
+        #endregion income_zdate_ValueChanged end
 
+        #region income_ztime_ValueChanged start
         private void income_ztime_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
         {
             Settings.userBookNode_Income.Value.ztime = income_ztime.Value.Value.ToString("HH:mm:ss");
         }
+        #endregion income_ztime_ValueChanged end
 
+        #region transfer_zdate_ValueChanged start
         private void transfer_zdate_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
         {
             Settings.userBookNode_Transfer.Value.zdate = transfer_zdate.Value.Value.ToString("yyyy-MM-dd");
         }
+        #endregion transfer_zdate_ValueChanged end
 
+        #region transfer_ztime_ValueChanged start
         private void transfer_ztime_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
         {
             Settings.userBookNode_Transfer.Value.ztime = transfer_ztime.Value.Value.ToString("HH:mm:ss");
         }
+        #endregion transfer_ztime_ValueChanged end
 
 
 

@@ -85,7 +85,10 @@ namespace mibeRio.pages
         //金額
         private void invoiceTotal_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Settings.userBookNode_Expense.Value.zinvoice2 = invoiceTotal.Text;
+            if (Settings.userBookNode_Expense.Value.zinvoice1.Trim().Length > 0)
+            {
+                Settings.userBookNode_Expense.Value.zinvoice2 = invoiceTotal.Text;
+            }
         }
     }
 }

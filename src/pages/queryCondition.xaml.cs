@@ -5,9 +5,9 @@ using mibeRio.commonClass;
 namespace mibeRio.pages
 {
     /// <summary>
-    /// 查詢條件 (missing from the first commit, written from its callers): the date range and the
-    /// source (phone or cloud) that queryAccounting searches. 確定 stores them in the settings and
-    /// goes back; queryAccounting then searches again because refreshQueryCondition is true.
+    /// 查詢條件: the date range and the source (phone or cloud) that queryAccounting searches. 確定
+    /// stores them in the settings and goes back; queryAccounting then searches again because
+    /// refreshQueryCondition is true.
     /// </summary>
     public partial class queryCondition : PhoneApplicationPage
     {

@@ -43,6 +43,10 @@ namespace mibeRio.Tests
             Assert.Equal("0", app.Find<TextBox>("expense_zmoney").Text);
             Assert.Equal("", app.Find<TextBox>("expense_zmemo").Text);
             Assert.NotEqual(r.uid, Settings.userBookNode_Expense.Value.uid);
+
+            app.Type("expense_zmoney", "80");
+            app.Tap("儲存");
+            Assert.Equal(new[] { "301", "401" }, new[] { Book().Last().ptopid, Book().Last().pitemid });
         }
 
         [Fact]
@@ -219,6 +223,13 @@ namespace mibeRio.Tests
             app.Tap("儲存");
             var r = Book().Last();
             Assert.Equal(new[] { "AB12345678", "3" }, new[] { r.zinvoice1, r.zinvoice2 });
+
+            app.Tap("expense_zinvoice");
+            app.Type("invoiceTotal", "2");
+            app.Back();
+            app.Type("expense_zmoney", "40");
+            app.Tap("儲存");
+            Assert.Equal(new[] { "", "0" }, new[] { Book().Last().zinvoice1, Book().Last().zinvoice2 });
         }
 
         [Fact]
@@ -276,7 +287,7 @@ namespace mibeRio.Tests
 
         static List<ClassUserBookNode> Book() { return AppDriver.ReadJson<List<ClassUserBookNode>>("\\userbook.txt"); }
 
-        static string Photo(int width, int height)
+        internal static string Photo(int width, int height)
         {
             var path = Path.Combine(Path.GetTempPath(), "mibeRio-photo-" + width + "x" + height + ".jpg");
             using (var bitmap = new SKBitmap(width, height))

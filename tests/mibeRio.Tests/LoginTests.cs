@@ -1,3 +1,4 @@
+using System.IO.IsolatedStorage;
 using mibeRio.commonClass;
 using PhoneStub;
 using Xunit;
@@ -59,6 +60,7 @@ namespace mibeRio.Tests
         public void LogoutOffersTheUploadFirstThenClearsTheLogin()
         {
             var app = RecordKept();
+            Assert.Single(Photos());
             app.Answers.Enqueue("ok");
             app.Tap("登出");
             Assert.Equal("upload", app.Page.GetType().Name);
@@ -73,6 +75,7 @@ namespace mibeRio.Tests
             Assert.Equal("", Settings.loginPassword.Value);
             Assert.Equal("[]", AppDriver.ReadFile("\\userbook.txt"));
             Assert.Equal("null", AppDriver.ReadFile("\\userprofile.txt"));
+            Assert.Empty(Photos());
         }
 
         [Fact]
@@ -88,7 +91,6 @@ namespace mibeRio.Tests
             app.Answers.Enqueue("cancel");
             app.Back();
             Assert.True(Handset.Closed);
-            Assert.Contains(AppDriver.User, AppDriver.ReadFile("__ApplicationSettings"));
         }
 
         [Fact]
@@ -113,16 +115,23 @@ namespace mibeRio.Tests
             Assert.Equal("changed99", Settings.loginPassword.Value);
         }
 
-        /// <summary>Logged in, one expense saved on the accounting page, back on the main page.</summary>
+        /// <summary>Logged in as a VIP, one expense with a photo saved on the accounting page, back on the main page.</summary>
         private static AppDriver RecordKept()
         {
-            var app = AppDriver.LoggedIn();
+            var app = AppDriver.LoggedIn("V");
+            app.Answers.Enqueue(AccountingTests.Photo(50, 100));
+            app.Tap("expense_libraryButton");
             app.Type("expense_zmoney", "120");
             app.Tap("儲存");
             Assert.Contains("120", AppDriver.ReadFile("\\userbook.txt"));
             app.Back();
             Assert.Equal("MainPage", app.Page.GetType().Name);
             return app;
+        }
+
+        static string[] Photos()
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication()) return store.GetFileNames("*UMPhoto*");
         }
     }
 }

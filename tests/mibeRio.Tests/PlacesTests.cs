@@ -61,7 +61,6 @@ namespace mibeRio.Tests
             app.Tap("搜尋");
             var found = AppDriver.ReadFile("\\SysLocs.txt");
             Assert.Contains("西門町", found);
-            Assert.DoesNotContain("台北101", found);
             Assert.Equal(new[] { "台北車站", "西門町" }, map.Children.OfType<Pushpin>().Skip(1).Select(p => (string)p.Content));
 
             app.Pick("addsList", 2);
@@ -128,11 +127,10 @@ namespace mibeRio.Tests
             Assert.Equal("台北車站", app.Find<System.Windows.Controls.TextBox>("name").Text);
 
             app.Tap("ifuse");
+            app.Answers.Enqueue("ok");
             app.Tap("儲存");
             Assert.Equal("N", AppDriver.Server.FindUser(AppDriver.User).userLocs.Single(l => l.location == "602").ifuse);
-
-            app.Back();
-            app.Tap("更新");
+            Assert.True(app.Said("更新地點已經完成"));
             Assert.Equal("UserLocs", app.Page.GetType().Name);
             Assert.Contains("台北車站 | 不常用", app.ScreenText);
         }

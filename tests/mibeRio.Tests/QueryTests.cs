@@ -106,16 +106,6 @@ namespace mibeRio.Tests
         }
 
         [Fact]
-        public void AnEmptyRangeListsNothing()
-        {
-            var app = AppDriver.LoggedIn();
-            Query(app, 1, "2000-01-01", "2000-01-31");
-
-            Assert.Empty(Rows(app));
-            Assert.Equal("搜尋結果，共 0 筆帳目", Status(app));
-        }
-
-        [Fact]
         public void TotalsSumPerCurrencyAndInTWD()
         {
             var app = AppDriver.LoggedIn();

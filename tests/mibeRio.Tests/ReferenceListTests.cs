@@ -1,4 +1,4 @@
-// Reference lists (issue 7): bank accounts, categories, diaries and currencies, with their edits on the server.
+// Reference lists: bank accounts, categories, diaries and currencies, with their edits on the server.
 using System.Linq;
 using System.Windows.Controls;
 using mibeRio.commonClass;
@@ -103,6 +103,12 @@ namespace mibeRio.Tests
             Assert.True(app.Said("請輸入分類名稱"));
             Assert.Equal(before, AppDriver.Server.FindUser(AppDriver.User).itemsMain.Count);
             Assert.Equal("UserItemsRecord", app.Page.GetType().Name);
+
+            app.Type("accountName", "保險");
+            app.Answers.Enqueue("ok");
+            app.Tap("儲存");
+            Assert.True(app.Said("新增主科目已經完成"));
+            Assert.Equal(before + 1, AppDriver.Server.FindUser(AppDriver.User).itemsMain.Count);
         }
 
         [Fact]
@@ -166,7 +172,7 @@ namespace mibeRio.Tests
             app.Type("ztype", "旅遊");
             app.Answers.Enqueue("ok");
             app.Tap("儲存");
-            Assert.True(app.Said("新增收藏的地點已經完成"));
+            Assert.True(app.Said("新增日記已經完成"));
             Assert.Contains(AppDriver.Server.FindUser(AppDriver.User).diaries, d => d.ztitle == "露營" && d.zinlist == "1");
             Assert.Contains("露營 | 公開 | 旅遊 | 下拉不顯示", app.ScreenText);
 
@@ -174,7 +180,7 @@ namespace mibeRio.Tests
             app.Type("ztitle", "日本旅遊2026");
             app.Answers.Enqueue("ok");
             app.Tap("儲存");
-            Assert.True(app.Said("修改收藏的地點已經完成"));
+            Assert.True(app.Said("修改日記已經完成"));
             Assert.Contains("日本旅遊2026", AppDriver.ReadFile("\\diary.txt"));
             Assert.Contains("日本旅遊2026 | 公開 | 旅遊 | 下拉顯示", app.ScreenText);
         }

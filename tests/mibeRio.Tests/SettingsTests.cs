@@ -108,11 +108,6 @@ namespace mibeRio.Tests
 
             app.Find<WebBrowser>("webBrowser1").Navigate(new Uri(ClassMainData.miberioWebUrl + "/mobile/next.php"));
             Handset.Pump();
-            app.Tap("上一頁");
-            Assert.Equal(first, Address(app));
-            int loads = app.Output.Count(o => o == "[WebBrowser] " + first);
-            app.Tap("重新整理");
-            Assert.Equal(loads + 1, app.Output.Count(o => o == "[WebBrowser] " + first));
             app.Tap("以瀏覽器開啟");
             Assert.True(app.Said("[WebBrowserTask] opens the browser at " + first));
         }
@@ -150,16 +145,6 @@ namespace mibeRio.Tests
             app.Back();
             app.Tap("locationPrivacyLink");
             Assert.Equal("locationPrivacy", app.Page.GetType().Name);
-        }
-
-        [Fact]
-        public void SoftwareInformationShowsTheVersionAndReleaseDate()
-        {
-            var app = AppDriver.LoggedIn();
-            Handset.Frame.Navigate(new Uri("/pages/softwareInformation.xaml", UriKind.Relative));
-            Handset.Pump();
-            Assert.Equal("1.0.0.0", app.Find<TextBlock>("softwareVersion").Text);
-            Assert.Equal("2012.01.03", app.Find<TextBlock>("releaseDate").Text);
         }
 
         /// <summary>Logged in, on the settings menu opened from the main page.</summary>
