@@ -12,7 +12,6 @@ namespace System.Device.Location
     {
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public GeoCoordinate() { }
         public GeoCoordinate(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
         public override string ToString() { return Latitude + "," + Longitude; }
     }
@@ -41,7 +40,6 @@ namespace System.Device.Location
         public GeoPositionStatus Status { get; private set; }
         public GeoPosition<GeoCoordinate> Position { get; private set; }
 
-        public GeoCoordinateWatcher() : this(GeoPositionAccuracy.Default) { }
         public GeoCoordinateWatcher(GeoPositionAccuracy accuracy) { Status = GeoPositionStatus.Disabled; }
 
         public void Start()

@@ -81,7 +81,6 @@ namespace Microsoft.Phone.Controls
         public event NavigationFailedEventHandler NavigationFailed;
 
         public bool CanGoBack { get { return backStack.Count > 0; } }
-        internal int Depth { get { return backStack.Count; } }
 
         public bool Navigate(Uri source)
         {

@@ -1,9 +1,8 @@
-// Stand-in of Microsoft.Phone.Shell: the page's application bar, the app's lifetime service and the
-// system tray. It renders nothing; the host lists the bar's buttons and menu items.
+// Stand-in of Microsoft.Phone.Shell: the page's application bar and the app's lifetime service. It renders
+// nothing; the host lists the bar's buttons and menu items.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace Microsoft.Phone.Shell
@@ -66,11 +65,5 @@ namespace Microsoft.Phone.Shell
         public PhoneApplicationService() { Current = this; }
         internal void RaiseLaunching() { if (Launching != null) Launching(this, new LaunchingEventArgs()); }
         internal void RaiseClosing() { if (Closing != null) Closing(this, new ClosingEventArgs()); }
-    }
-
-    public static class SystemTray
-    {
-        public static bool IsVisible { get; set; }
-        public static void SetIsVisible(DependencyObject o, bool v) { IsVisible = v; }
     }
 }

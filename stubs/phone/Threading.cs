@@ -18,7 +18,6 @@ namespace System.Windows.Threading
         public bool CheckAccess() { return thread == null || Thread.CurrentThread == thread; }
 
         public void BeginInvoke(Action a) { Post(a); }
-        public void BeginInvoke(Delegate d, params object[] args) { Post(() => d.DynamicInvoke(args)); }
 
         internal void Post(Action a)
         {

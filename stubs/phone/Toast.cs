@@ -16,13 +16,9 @@ namespace Coding4Fun.Phone.Controls
         public TextWrapping TextWrapping { get; set; }
         public double FontSize { get; set; }
 
-        /// <summary>The last toast shown, for the screen.</summary>
-        public static string Last { get; set; }
-
         public void Show()
         {
-            Last = Title + ": " + Message;
-            Handset.Print("[Toast] " + Last);
+            Handset.Print("[Toast] " + Title + ": " + Message);
         }
     }
 }

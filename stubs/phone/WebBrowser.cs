@@ -22,7 +22,6 @@ namespace Microsoft.Phone.Controls
         public Uri Source { get; set; }
         public bool IsScriptEnabled { get; set; }
         public event EventHandler<NavigatingEventArgs> Navigating;
-        public event EventHandler<NavigationEventArgs> Navigated;
         public event EventHandler<NavigationEventArgs> LoadCompleted;
         public event NavigationFailedEventHandler NavigationFailed;
 
@@ -37,7 +36,6 @@ namespace Microsoft.Phone.Controls
                 history.Add(uri);
                 Handset.Print("[WebBrowser] " + uri);
                 var done = new NavigationEventArgs(uri, null, NavigationMode.New);
-                if (Navigated != null) Navigated(this, done);
                 if (LoadCompleted != null) LoadCompleted(this, done);
             });
         }

@@ -19,7 +19,6 @@ namespace System.Windows
 
     public class DependencyObject
     {
-        public Dispatcher Dispatcher { get { return Deployment.Current.Dispatcher; } }
     }
 
     public partial class UIElement : DependencyObject
