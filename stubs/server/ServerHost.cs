@@ -24,15 +24,15 @@ public static class ServerHost
         Converters = { new LenientStringConverter() },
     };
 
-    /// <summary>Builds the server. args are the usual host arguments (--urls ...), plus
-    /// --seed PATH for another seed file. A given store is used as it is.</summary>
+    /// <summary>Builds the server. args are the usual host arguments (--urls ...). The store is the
+    /// built-in seed's, or a given store as it is.</summary>
     public static WebApplication Build(string[] args, Store? store = null)
     {
         var builder = WebApplication.CreateSlimBuilder(args);
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         // An absolute-form request line whose Host header differs is taken, not refused with 400.
         builder.WebHost.ConfigureKestrel(k => k.AllowHostHeaderOverride = true);
-        store ??= Store.Load(builder.Configuration["seed"]);
+        store ??= Store.Load();
         builder.Services.AddSingleton(store);
 
         var app = builder.Build();
@@ -46,13 +46,11 @@ public static class ServerHost
     }
 
     /// <summary>For tests: starts a server in this process on <paramref name="url"/> (e.g.
-    /// "http://127.0.0.1:0" for a free port; see <see cref="Address"/>) with the built-in seed, or
-    /// <paramref name="seedPath"/>. Stop it with app.StopAsync() / DisposeAsync().</summary>
-    public static WebApplication Start(string url, string? seedPath = null)
+    /// "http://127.0.0.1:0" for a free port; see <see cref="Address"/>) with the built-in seed.
+    /// Stop it with app.StopAsync() / DisposeAsync().</summary>
+    public static WebApplication Start(string url)
     {
-        var args = new List<string> { "--urls", url };
-        if (seedPath is not null) { args.Add("--seed"); args.Add(seedPath); }
-        var app = Build(args.ToArray());
+        var app = Build(new[] { "--urls", url });
         app.StartAsync().GetAwaiter().GetResult();
         return app;
     }
