@@ -2,11 +2,9 @@
 // Lenient reader of the request fields. The app builds its multipart bodies by hand:
 //   --B\r\nContent-Disposition: form-data; name="username";\r\n\r\nvalue\r\n ... --B\r\n
 // with a ';' after the name, no Content-Type line for text parts, and no closing "--B--"
-// (login and getUserProfile even end without any final boundary). This reader accepts that,
-// standard multipart (curl -F), and plain url-encoded forms and query strings.
+// (login and getUserProfile even end without any final boundary). This reader accepts that.
 using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.AspNetCore.WebUtilities;
 
 namespace MibeRio.StubServer;
 
@@ -39,9 +37,6 @@ public sealed partial class FormData
     public static async Task<FormData> ReadAsync(HttpRequest request)
     {
         var form = new FormData();
-        foreach (var (key, value) in request.Query)
-            form.Add(new FormPart { Name = key, Data = Encoding.UTF8.GetBytes(value.ToString()) });
-
         using var buffer = new MemoryStream();
         await request.Body.CopyToAsync(buffer);
         byte[] body = buffer.ToArray();
@@ -61,9 +56,6 @@ public sealed partial class FormData
 
         if (boundary is not null && boundary.Length > 0)
             form.ParseMultipart(body, boundary);
-        else
-            foreach (var (key, value) in QueryHelpers.ParseQuery(Encoding.UTF8.GetString(body)))
-                form.Add(new FormPart { Name = key, Data = Encoding.UTF8.GetBytes(value.ToString()) });
         return form;
     }
 
@@ -79,7 +71,6 @@ public sealed partial class FormData
         {
             int from = starts[i] + delimiter.Length;
             int to = i + 1 < starts.Count ? starts[i + 1] : body.Length;
-            if (to - from >= 2 && body[from] == '-' && body[from + 1] == '-') break;   // "--B--": the end
             var segment = body.AsSpan(from, to - from);
             if (segment.StartsWith("\r\n"u8)) segment = segment[2..];
             else if (segment.StartsWith("\n"u8)) segment = segment[1..];

@@ -3,8 +3,8 @@
 // URLs (http://www.pocketledger.example/api/...) and reaches this server through HTTP_PROXY, so the
 // request lines are absolute-form; only the path is used, the host is ignored.
 // Replies are HTTP 200 with the JSON shape the app reads, errors included (most of the app's WebException
-// branches can't run, see notes/sync.md §2), except for an unknown path (404) and a refused login or list
-// download (401, see Api.Refused).
+// branches can't run), except for an unknown path (404) and a refused login or list download (401, see
+// Api.Refused).
 using System.Globalization;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -37,11 +37,9 @@ public static class ServerHost
 
         var app = builder.Build();
         var api = new Api(store);
-        app.MapMethods("/api/{name}", new[] { "GET", "POST" },
-            async (string name, HttpContext ctx) => api.Handle(name, await FormData.ReadAsync(ctx.Request)));
+        app.MapPost("/api/{name}", async (string name, HttpContext ctx) => api.Handle(name, await FormData.ReadAsync(ctx.Request)));
         app.MapGet("/upload/{srcname}", (string srcname) => api.Image(srcname));
         app.MapFallback(() => Results.Text(Api.Error("找不到此網址", "404"), Api.JsonType, statusCode: 404));
-        Store.Current = store;
         return app;
     }
 
@@ -182,17 +180,11 @@ internal sealed class Api
 
     // ---------------------------------------------------------------- helpers
 
-    /// <summary>The "records" JSON object as a case-insensitive map; with no records field, the
-    /// form fields themselves (a plain form post).</summary>
+    /// <summary>The "records" JSON object as a case-insensitive map.</summary>
     private static Dictionary<string, string?> Record(FormData form)
     {
         var map = new Dictionary<string, string?>(StringComparer.OrdinalIgnoreCase);
-        string? json = form["records"];
-        if (json is null)
-        {
-            foreach (var (k, p) in form.Parts) map[k] = p.Text;
-            return map;
-        }
+        string json = form["records"] ?? throw new BadRequest("缺少 records");
         try
         {
             if (json.StartsWith('[')) json = JsonSerializer.Deserialize<List<JsonElement>>(json)!.FirstOrDefault().GetRawText();
@@ -209,21 +201,13 @@ internal sealed class Api
     private static string? Get(Dictionary<string, string?> rec, string key) =>
         rec.TryGetValue(key, out var v) && !string.IsNullOrEmpty(v) ? v : null;
 
-    /// <summary>urAction from its own field, else from the record; NEW for a missing action with no
-    /// uid or uid "-1". ADD counts as NEW.</summary>
-    private static string Action(FormData form, Dictionary<string, string?> rec)
+    /// <summary>urAction from its own field, else from the record: NEW or EDIT, and DELE where the app
+    /// deletes (book records only).</summary>
+    private static string Action(FormData form, Dictionary<string, string?> rec, bool canDelete = false)
     {
         string? action = form["urAction"] is { Length: > 0 } a ? a : Get(rec, "urAction");
-        if (action is null)
-            action = Get(rec, "uid") is null or "-1" ? "NEW" : "EDIT";
-        action = action.ToUpperInvariant();
-        return action switch
-        {
-            "NEW" or "ADD" => "NEW",
-            "EDIT" => "EDIT",
-            "DELE" or "DEL" or "DELETE" => "DELE",
-            _ => throw new BadRequest("urAction 錯誤: " + action),
-        };
+        if (action is "NEW" or "EDIT" || (canDelete && action == "DELE")) return action;
+        throw new BadRequest("urAction 錯誤: " + action);
     }
 
     private static bool TryNumber(string? text, out double value) =>
@@ -301,15 +285,12 @@ internal sealed class Api
     /// numbers, either decimal mark), at most maxRecs.</summary>
     private IResult GetSysLocs(FormData form)
     {
-        var box = new Dictionary<string, string?>(StringComparer.OrdinalIgnoreCase);
-        if (form["boxLatLng"] is { } json)
-        {
-            try { box = new(JsonSerializer.Deserialize<Dictionary<string, string?>>(json, Store.ReadOptions)!, StringComparer.OrdinalIgnoreCase); }
-            catch (JsonException) { throw new BadRequest("boxLatLng 格式錯誤"); }
-        }
-        string? Field(string key) => Get(box, key) ?? form[key];
-        if (!TryNumber(Field("NE_Lat"), out var neLat) || !TryNumber(Field("NE_Lng"), out var neLng)
-            || !TryNumber(Field("SW_Lat"), out var swLat) || !TryNumber(Field("SW_Lng"), out var swLng))
+        string json = form["boxLatLng"] ?? throw new BadRequest("缺少 boxLatLng");
+        Dictionary<string, string?> box;
+        try { box = new(JsonSerializer.Deserialize<Dictionary<string, string?>>(json, Store.ReadOptions)!, StringComparer.OrdinalIgnoreCase); }
+        catch (JsonException) { throw new BadRequest("boxLatLng 格式錯誤"); }
+        if (!TryNumber(Get(box, "NE_Lat"), out var neLat) || !TryNumber(Get(box, "NE_Lng"), out var neLng)
+            || !TryNumber(Get(box, "SW_Lat"), out var swLat) || !TryNumber(Get(box, "SW_Lng"), out var swLng))
             throw new BadRequest("boxLatLng 缺少座標");
         int max = int.TryParse(form["maxRecs"] ?? Get(box, "maxRecs"), out var m) && m > 0 ? m : 1000;
         double latLo = Math.Min(swLat, neLat), latHi = Math.Max(swLat, neLat);
@@ -337,7 +318,7 @@ internal sealed class Api
         }
         catch (JsonException) { throw new BadRequest("records 格式錯誤"); }
         if (records.Count == 0) throw new BadRequest("records 沒有資料");
-        string action = Action(form, new Dictionary<string, string?>());
+        string action = Action(form, new Dictionary<string, string?>(), canDelete: true);
 
         var ok = new List<string>(); var bad = new List<string>(); var errors = new List<string>();
         foreach (var rec in records)
@@ -411,7 +392,7 @@ internal sealed class Api
     // ---------------------------------------------------------------- user lists
 
     /// <summary>records = updateUserAccount {urAction, uid, pgbaccid, pgcurrency, zaccname, zdefmoney,
-    /// zstatus, zorder, wid}; urAction NEW (uid "-1") / EDIT / DELE. Reply: the account, success_text "ok".</summary>
+    /// zstatus, zorder, wid}; urAction NEW (uid "-1") / EDIT. Reply: the account, success_text "ok".</summary>
     private IResult UpdateAccount(UserData user, FormData form)
     {
         var rec = Record(form);
@@ -425,13 +406,6 @@ internal sealed class Api
         {
             acc = user.accounts.FirstOrDefault(a => a.uid == Get(rec, "uid"))
                   ?? throw new BadRequest("找不到帳戶 " + Get(rec, "uid"), "404");
-            if (action == "DELE")
-            {
-                if (user.book.Any(b => b.paccid == acc.uid || b.pfromaccid == acc.uid || b.ptoaccid == acc.uid))
-                    throw new BadRequest("帳戶仍有帳目，無法刪除");
-                user.accounts.Remove(acc);
-                return Ok(AccountReply(acc, action, rec));
-            }
         }
         string name = Get(rec, "zaccname") ?? acc.zaccname;
         string kind = Get(rec, "pgbaccid") ?? acc.pgbaccid;
@@ -445,7 +419,6 @@ internal sealed class Api
         if (!TryNumber(money, out _)) throw new BadRequest("期初金額不是數字: " + money);
         acc.zaccname = name; acc.pgbaccid = kind; acc.pgcurrency = currency; acc.zstatus = state; acc.zdefmoney = money;
         acc.zorder = Get(rec, "zorder") ?? acc.zorder;
-        acc.zaccnote = Get(rec, "zaccnote") ?? acc.zaccnote;
         if (action == "NEW") user.accounts.Add(acc);
         return Ok(AccountReply(acc, action, rec));
     }
@@ -475,17 +448,8 @@ internal sealed class Api
         if (action == "NEW")
             item = new ItemNode { uid = _store.NewUid(), zorder = (list.Count + 1).ToString(Inv) };
         else
-        {
             item = list.FirstOrDefault(i => i.uid == Get(rec, "uid"))
                    ?? throw new BadRequest("找不到分類 " + Get(rec, "uid"), "404");
-            if (action == "DELE")
-            {
-                if (level == "2" && user.itemsSub.Any(s => s.ptopid == item.uid)) throw new BadRequest("主分類下仍有次分類，無法刪除");
-                if (user.book.Any(b => b.ptopid == item.uid || b.pitemid == item.uid)) throw new BadRequest("分類仍有帳目，無法刪除");
-                list.Remove(item);
-                return Ok(ItemReply(item, action, level, rec));
-            }
-        }
         string top = Get(rec, "ptopid") ?? item.ptopid;
         string name = Get(rec, "ztypename") ?? item.ztypename;
         if (level == "2" && !MainTops.Contains(top)) throw new BadRequest("主分類的 ptopid 須為 1、2 或 23");
@@ -496,7 +460,6 @@ internal sealed class Api
         item.zenable = Get(rec, "zenable") ?? item.zenable;
         item.zcomuse = Get(rec, "zcomuse") ?? item.zcomuse;
         item.zorder = Get(rec, "zorder") ?? item.zorder;
-        item.ztypenote = Get(rec, "ztypenote") ?? item.ztypenote;
         if (action == "NEW") list.Add(item);
         return Ok(ItemReply(item, action, level, rec));
     }
@@ -509,7 +472,7 @@ internal sealed class Api
     };
 
     /// <summary>records = updateUserDiarys {uid ("-1" when new), wid, ztitle, ztype, zinlist}; field
-    /// urAction NEW / EDIT (DELE too).</summary>
+    /// urAction NEW / EDIT.</summary>
     private IResult UpdateDiary(UserData user, FormData form)
     {
         var rec = Record(form);
@@ -518,16 +481,8 @@ internal sealed class Api
         if (action == "NEW")
             diary = new Diary { uid = _store.NewUid(), zstartdate = DateTime.Today.ToString("yyyy-MM-dd", Inv) };
         else
-        {
             diary = user.diaries.FirstOrDefault(d => d.uid == Get(rec, "uid"))
                     ?? throw new BadRequest("找不到專案 " + Get(rec, "uid"), "404");
-            if (action == "DELE")
-            {
-                if (user.book.Any(b => b.pprjuid == diary.uid)) throw new BadRequest("專案仍有帳目，無法刪除");
-                user.diaries.Remove(diary);
-                return Ok(DiaryReply(diary, rec));
-            }
-        }
         string title = Get(rec, "ztitle") ?? diary.ztitle;
         if (title.Trim().Length == 0) throw new BadRequest("請輸入專案名稱");
         string inList = Get(rec, "zinlist") ?? diary.zinlist;
@@ -535,10 +490,6 @@ internal sealed class Api
         diary.ztitle = title;
         diary.ztype = Get(rec, "ztype") ?? diary.ztype;
         diary.zinlist = inList;
-        diary.zcontent = Get(rec, "zcontent") ?? diary.zcontent;
-        diary.zstatus = Get(rec, "zstatus") ?? diary.zstatus;
-        diary.zstartdate = Get(rec, "zstartdate") ?? diary.zstartdate;
-        diary.zenddate = Get(rec, "zenddate") ?? diary.zenddate;
         diary.zeditdate = Now();
         if (action == "NEW") user.diaries.Add(diary);
         return Ok(DiaryReply(diary, rec));
@@ -549,8 +500,7 @@ internal sealed class Api
         ["uid"] = d.uid, ["wid"] = Get(rec, "wid") ?? "", ["zinlist"] = d.zinlist, ["ztitle"] = d.ztitle, ["ztype"] = d.ztype,
     };
 
-    /// <summary>records = updateUserProfile {currency} (a currency cuid); nickname, sex, lifestyle(_string),
-    /// starsign(_string) are taken too. grade is never taken.</summary>
+    /// <summary>records = updateUserProfile {currency} (a currency cuid). grade is never taken.</summary>
     private IResult UpdateProfile(UserData user, FormData form)
     {
         var rec = Record(form);
@@ -560,12 +510,6 @@ internal sealed class Api
             if (!user.currencies.Any(c => c.cuid == cuid)) throw new BadRequest("幣別錯誤: " + cuid);
             p.currency = cuid;
         }
-        p.nickname = Get(rec, "nickname") ?? p.nickname;
-        p.sex = Get(rec, "sex") ?? p.sex;
-        p.lifestyle = Get(rec, "lifestyle") ?? p.lifestyle;
-        p.lifestyle_string = Get(rec, "lifestyle_string") ?? p.lifestyle_string;
-        p.starsign = Get(rec, "starsign") ?? p.starsign;
-        p.starsign_string = Get(rec, "starsign_string") ?? p.starsign_string;
         return Ok(new Dictionary<string, string> { ["currency"] = p.currency });
     }
 
@@ -586,7 +530,6 @@ internal sealed class Api
             mine = Link(user, sys);
         }
         mine.ifuse = ifuse;
-        mine.name = Get(rec, "name") ?? mine.name;
         return Ok(new Dictionary<string, string> { ["ifuse"] = mine.ifuse, ["location"] = mine.location, ["uid"] = mine.uid });
     }
 
@@ -618,8 +561,7 @@ internal sealed class Api
             uid = _store.NewUid(), name = name.Trim(),
             lat = lat.ToString("0.######", Inv), lng = lng.ToString("0.######", Inv),
             zoom = TryNumber(Get(rec, "zoom"), out var z) ? Format(z) : "15",
-            city = Get(rec, "city") ?? near?.city ?? "", city_string = Get(rec, "city_string") ?? near?.city_string ?? "",
-            address = Get(rec, "address") ?? "", tel = Get(rec, "tel") ?? "",
+            city = near?.city ?? "", city_string = near?.city_string ?? "",
         };
         _store.sysLocs.Add(sys);
         var mine = Link(user, sys);
