@@ -33,21 +33,21 @@ static class Program
                     case "show": break;
                     case "tap": if (!Screen.Tap(line.Substring(4).Trim())) Console.WriteLine("nothing to tap: " + a); break;
                     case "type":
-                        var box = Screen.Find(a);
+                        var box = Screen.Shown(a);
                         if (box is TextBox t) t.Text = b;
                         else if (box is PasswordBox p) p.Password = b;
                         else Console.WriteLine("no text box " + a);
                         break;
                     case "pick":
-                        if (Screen.Find(a) is Selector s) s.SelectedIndex = int.Parse(b);
+                        if (Screen.Shown(a) is Selector s) s.SelectedIndex = int.Parse(b);
                         else Console.WriteLine("no list " + a);
                         break;
                     case "check":
-                        if (Screen.Find(a) is CheckBox) Screen.Tap(a);
+                        if (Screen.Shown(a) is CheckBox) Screen.Tap(a);
                         else Console.WriteLine("no check box " + a);
                         break;
                     case "date":
-                        if (Screen.Find(a) is DateTimePickerBase d) d.Value = DateTime.Parse(b, CultureInfo.InvariantCulture);
+                        if (Screen.Shown(a) is DateTimePickerBase d) d.Value = DateTime.Parse(b, CultureInfo.InvariantCulture);
                         else Console.WriteLine("no date or time picker " + a);
                         break;
                     case "back": Handset.BackKey(); break;

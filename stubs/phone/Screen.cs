@@ -41,6 +41,14 @@ namespace PhoneStub
             return page == null ? null : page.FindName(name);
         }
 
+        /// <summary>The named element of the current page if the screen shows it (it and its parents visible), or null:
+        /// a finger reaches nothing hidden.</summary>
+        public static object Shown(string name)
+        {
+            var e = Find(name);
+            return e != null && Walk(Handset.Page).Any(t => t.Item2 && t.Item1 == e) ? e : null;
+        }
+
         public static string Render()
         {
             var page = Handset.Page;
@@ -86,7 +94,7 @@ namespace PhoneStub
 
         static string Item(IApplicationBarMenuItem m) { return m.IsEnabled ? m.Text : "(" + m.Text + ")"; }
 
-        /// <summary>A tap: a named element, an app bar item by its text, or the n-th element or list row that shows this text.</summary>
+        /// <summary>A tap: a shown named element, an app bar item by its text, or the n-th shown element or list row that shows this text.</summary>
         public static bool Tap(string target)
         {
             var page = Handset.Page;
@@ -97,7 +105,7 @@ namespace PhoneStub
             if (bar != null && bar.IsVisible)
                 foreach (var m in bar.Buttons.OfType<ApplicationBarMenuItem>().Concat(bar.MenuItems.OfType<ApplicationBarMenuItem>()))
                     if (m.Text == target) { m.RaiseClick(); return true; }
-            var named = page.FindName(target) as UIElement;
+            var named = Shown(target) as UIElement;
             if (named != null) return Press(named);
             foreach (var t in Walk(page))
             {
