@@ -100,6 +100,16 @@ namespace mibeRio.Tests
             return app;
         }
 
+        /// <summary>Logged in, on the settings menu opened from the main page.</summary>
+        public static AppDriver OpenSettings()
+        {
+            var app = LoggedIn();
+            app.Back();
+            app.Tap("設定");
+            Assert.Equal("mibeRioSetting", app.Page.GetType().Name);
+            return app;
+        }
+
         public PhoneApplicationPage Page { get { return Handset.Page; } }
         public T Find<T>(string name) where T : class { return Screen.Find(name) as T; }
         public string ScreenText { get { return Screen.Render(); } }

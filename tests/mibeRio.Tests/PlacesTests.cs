@@ -12,9 +12,7 @@ namespace mibeRio.Tests
         /// <summary>Logged in, then 設定 → 常用地點 from the main page.</summary>
         static AppDriver OpenPlaces()
         {
-            var app = AppDriver.LoggedIn();
-            app.Back();
-            app.Tap("設定");
+            var app = AppDriver.OpenSettings();
             app.Pick("MainListBox", 5);
             Assert.Equal("UserLocs", app.Page.GetType().Name);
             return app;

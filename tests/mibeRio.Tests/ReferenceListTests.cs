@@ -12,9 +12,7 @@ namespace mibeRio.Tests
         /// <summary>Logged in, back on MainPage, then the settings list's entry at index.</summary>
         private static AppDriver OpenSetting(int index)
         {
-            var app = AppDriver.LoggedIn();
-            app.Back();
-            app.Tap("設定");
+            var app = AppDriver.OpenSettings();
             app.Pick("MainListBox", index);
             return app;
         }

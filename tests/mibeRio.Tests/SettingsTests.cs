@@ -17,7 +17,7 @@ namespace mibeRio.Tests
         [Fact]
         public void SettingsMenuOpensEachPageAndTheDownload()
         {
-            var app = OpenSettings();
+            var app = AppDriver.OpenSettings();
             WriteFile("\\SysLocs.txt", "[{\"uid\":\"601\"}]");
             var pages = new[] { "accountInformation", "operationConfigure", "UserItemsMain", "UserDiarys", "UserCurrency", "UserLocs" };
             for (int i = 0; i < pages.Length; i++)
@@ -42,7 +42,7 @@ namespace mibeRio.Tests
         [Fact]
         public void OptionsSetTheInterfaceGpsAndTheBackKeyOffer()
         {
-            var app = OpenSettings();
+            var app = AppDriver.OpenSettings();
             app.Pick("MainListBox", 1);
             app.Pick("listInterface", 0);
             app.Tap("usingGPS");
@@ -66,7 +66,7 @@ namespace mibeRio.Tests
         [Fact]
         public void AccountInformationShowsTheProfileAndFollowsTheGrade()
         {
-            var app = OpenSettings();
+            var app = AppDriver.OpenSettings();
             app.Pick("MainListBox", 0);
             Assert.Equal("帳號:demo,暱稱:小明,性別:男,星座:獅子座,生活型態:上班族,狀態:正式會員", string.Join(",", Rows(app, "MainListBox")));
             Assert.Equal("No", Settings.VIPaccount.Value);
@@ -145,16 +145,6 @@ namespace mibeRio.Tests
             app.Back();
             app.Tap("locationPrivacyLink");
             Assert.Equal("locationPrivacy", app.Page.GetType().Name);
-        }
-
-        /// <summary>Logged in, on the settings menu opened from the main page.</summary>
-        private static AppDriver OpenSettings()
-        {
-            var app = AppDriver.LoggedIn();
-            app.Back();
-            app.Tap("設定");
-            Assert.Equal("mibeRioSetting", app.Page.GetType().Name);
-            return app;
         }
 
         private static string[] Rows(AppDriver app, string list)
