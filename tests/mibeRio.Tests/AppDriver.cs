@@ -51,6 +51,23 @@ namespace mibeRio.Tests
             }
         }
 
+        /// <summary>Runs <paramref name="action"/> with the server stopped, as on a phone with no network; the same
+        /// server, with the same store, answers again afterwards.</summary>
+        public static void Offline(Action action)
+        {
+            var store = Server;
+            var address = ServerHost.Address(server);
+            // Off the UI thread: the phone's synchronization context would hold the server's continuations.
+            var running = server;
+            System.Threading.Tasks.Task.Run(() => running.StopAsync()).GetAwaiter().GetResult();
+            try { action(); }
+            finally
+            {
+                server = ServerHost.Build(new[] { "--urls", address }, store);
+                System.Threading.Tasks.Task.Run(() => server.StartAsync()).GetAwaiter().GetResult();
+            }
+        }
+
         public readonly Queue<string> Answers = new Queue<string>();
         public readonly List<string> Output = new List<string>();
 
