@@ -81,9 +81,13 @@ namespace mibeRio.pages
             base.OnNavigatedTo(e);
 
             // Filling the list before starting matters: processingUpdteTask reads
-            // updateItems[updateIndex] and totalUpdateCount, which are set here.
-            initUpdateItemList();
-            processingUpdteTask();
+            // updateItems[updateIndex] and totalUpdateCount, which are set here. Only on the first
+            // arrival: on a return to this page the chain started then is still running.
+            if (updateItems.Count == 0)
+            {
+                initUpdateItemList();
+                processingUpdteTask();
+            }
 
 
         }
@@ -276,12 +280,13 @@ namespace mibeRio.pages
             objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
             objApiSubmitParameters.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n", "api_key", ClassMainData.api_key);
+            objApiSubmitParameters.AppendFormat("--{0}\r\n", imgBoundary);
 
             urlImage = objApiSubmitParameters.ToString();
 
 
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = objApiSubmitParameters.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(urlImage).ToString();
             // The boundary in this header must match the "--" lines in the body, or the server
             // cannot split the parts.
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + imgBoundary;
@@ -334,7 +339,7 @@ namespace mibeRio.pages
 
 
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = objApiSubmitParameters.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(urlImage).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + imgBoundary;
 
             UriBuilder uria = new UriBuilder(ClassMainData.sysAPIUrlgetUserAccounts);
@@ -379,7 +384,7 @@ namespace mibeRio.pages
 
 
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = objApiSubmitParameters.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(urlImage).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + imgBoundary;
 
             UriBuilder uria = new UriBuilder(ClassMainData.sysAPIUrlgetUserCurrency);
@@ -425,7 +430,7 @@ namespace mibeRio.pages
 
 
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = objApiSubmitParameters.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(urlImage).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + imgBoundary;
 
             UriBuilder uria = new UriBuilder(ClassMainData.sysAPIUrlgetUserLocs);
@@ -471,7 +476,7 @@ namespace mibeRio.pages
 
 
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = objApiSubmitParameters.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(urlImage).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + imgBoundary;
 
             UriBuilder uria = new UriBuilder(ClassMainData.sysAPIUrlgetUserDiarys);
@@ -522,7 +527,7 @@ namespace mibeRio.pages
 
 
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = objApiSubmitParameters.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(urlImage).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + imgBoundary;
 
             UriBuilder uria = new UriBuilder(ClassMainData.sysAPIUrlgetUserItems);
@@ -571,7 +576,7 @@ namespace mibeRio.pages
 
 
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = objApiSubmitParameters.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(urlImage).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + imgBoundary;
 
             UriBuilder uria = new UriBuilder(ClassMainData.sysAPIUrlgetUserItems);
@@ -645,8 +650,10 @@ namespace mibeRio.pages
             try
             {
 
-                // Reading e.Result raises the error stored by the failed request, so network and
-                // HTTP failures land in the catch blocks below.
+                // A failed request's e.Result throws a wrapper, so its WebException is thrown here:
+                // network and HTTP failures land in the catch blocks below.
+                if (e.Error != null) throw e.Error;
+
                 if (e.Result != null)
                 {
                     MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(e.Result));
@@ -679,6 +686,11 @@ namespace mibeRio.pages
                 if (we.Status == WebExceptionStatus.RequestCanceled)
                 {
                     MessageBox.Show("Looks like your request was interrupted by tombstoning");
+                    isCancel = true;
+                }
+                else if (we.Response == null)
+                {
+                    errorMessage = string.Format("錯誤訊息:{0}", "請確認您的手機可以連上網路");
                     isCancel = true;
                 }
                 else

@@ -264,7 +264,7 @@ namespace mibeRio.pages
 
             Header = sbHeader.ToString();
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = sbHeader.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(Header).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
 
             UriBuilder ub = new UriBuilder(ClassMainData.sysAPIUrlUserLogin);
@@ -277,6 +277,9 @@ namespace mibeRio.pages
         {
             try
             {
+                // A failed request's e.Result throws a wrapper; its WebException goes to the catch below.
+                if (e.Error != null) throw e.Error;
+
                 if (e.Result != null)
                 {
                     notLogin();
@@ -325,6 +328,11 @@ namespace mibeRio.pages
                 if (webEx.Status == WebExceptionStatus.RequestCanceled)
                 {
                     MessageBox.Show("Looks like your request was interrupted by tombstoning");
+                    notLogin();
+                }
+                else if (webEx.Response == null)
+                {
+                    ClassMainData.toastMessage("錯誤提示", string.Format("錯誤訊息:{0}({1})", "請確認您的手機可以連上網路", webEx.Message));
                     notLogin();
                 }
                 else

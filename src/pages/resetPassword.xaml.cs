@@ -57,7 +57,7 @@ namespace mibeRio.pages
             sb.AppendFormat("--{0}\r\n", seperator);
 
             postData = sb.ToString();
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(postData).ToString();
             // The boundary named here has no leading dashes; the body lines above add "--" in
             // front, and both must use the same seperator string.
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + seperator;
@@ -116,6 +116,10 @@ namespace mibeRio.pages
                 if (ex.Status == WebExceptionStatus.RequestCanceled)
                 {
                     MessageBox.Show("Looks like your request was interrupted by tombstoning");
+                }
+                else if (ex.Response == null)
+                {
+                    MessageBox.Show(String.Format("錯誤訊息:{0}", "請確認您的手機可以連上網路"));
                 }
                 else
                 {//取得WebException傳回的狀態碼：

@@ -2,7 +2,7 @@
 // Lenient reader of the request fields. The app builds its multipart bodies by hand:
 //   --B\r\nContent-Disposition: form-data; name="username";\r\n\r\nvalue\r\n ... --B\r\n
 // with a ';' after the name, no Content-Type line for text parts, and no closing "--B--"
-// (login and getUserProfile even end without any final boundary). This reader accepts that.
+// (login even ends without any final boundary). This reader accepts that.
 using System.Text;
 using System.Text.RegularExpressions;
 

@@ -34,7 +34,10 @@ namespace mibeRio.Tests
 
             app.Type("password", "wrong");
             app.Tap("loginButton");
-            Assert.True(app.Said("使用者登入發生錯誤"));
+            Assert.True(app.Said("登入時候發生錯誤:使用者帳號或密碼錯誤"));
+            app.Type("password", AppDriver.Password);
+            AppDriver.Offline(() => app.Tap("loginButton"));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"));
             Assert.Equal("login", app.Page.GetType().Name);
             Assert.Equal("No", Settings.isLogin.Value);
             Assert.Equal("", Settings.loginAccount.Value);
@@ -50,7 +53,10 @@ namespace mibeRio.Tests
             app.Tap("設定");
             app.Answers.Enqueue("ok");
             app.Tap("全部更新");
-            Assert.True(app.Said("更新錯誤訊息: 更新 使用者帳戶清單 發生錯誤"));
+            Assert.True(app.Said("更新錯誤訊息: 錯誤訊息:使用者帳號或密碼錯誤"));
+            app.Answers.Enqueue("ok");
+            AppDriver.Offline(() => app.Tap("全部更新"));
+            Assert.True(app.Said("更新錯誤訊息: 錯誤訊息:請確認您的手機可以連上網路"));
             Assert.Equal("mibeRioSetting", app.Page.GetType().Name);
             Assert.Equal(profile, AppDriver.ReadFile("\\userprofile.txt"));
             Assert.Contains("現金", AppDriver.ReadFile("\\useraccount.txt"));
@@ -107,6 +113,10 @@ namespace mibeRio.Tests
             app.Answers.Enqueue("ok");
             app.Tap("確定");
             Assert.True(app.Said("錯誤訊息:使用者帳號或密碼錯誤"));
+            Assert.Equal(AppDriver.Password, Settings.loginPassword.Value);
+            app.Type("password", "changed99");
+            AppDriver.Offline(() => app.Tap("確定"));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"));
             Assert.Equal(AppDriver.Password, Settings.loginPassword.Value);
 
             app.Type("password", "changed99");
