@@ -4114,7 +4114,7 @@ namespace mibeRio.pages
 
             uploadStr = sb.ToString();
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(uploadStr).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + ooo;
 
 
@@ -4127,7 +4127,7 @@ namespace mibeRio.pages
 
 
         /// <summary>
-        /// Reading e.Result rethrows any transfer error as a WebException, which is handled below.
+        /// A transfer error (e.Error) is rethrown as the WebException it is, which is handled below.
         /// Any parsed reply, OK or not, refreshes the query list and leaves the page.
         /// </summary>
         private void updateUserBook_UploadStringComplete(object sender, System.Net.UploadStringCompletedEventArgs e)
@@ -4136,6 +4136,7 @@ namespace mibeRio.pages
             remoteUpdating.Visibility = System.Windows.Visibility.Collapsed;
             try
             {
+                if (e.Error != null) throw e.Error;
 
                 
                 if (e.Result != null)
@@ -4197,10 +4198,10 @@ namespace mibeRio.pages
                 else
                 {
                     HttpWebResponse httpResponse = (HttpWebResponse)webEx.Response;
-                    switch (httpResponse.StatusCode)
+                    switch (httpResponse == null ? 0 : httpResponse.StatusCode)
                     {
                         default:
-                            using (Stream errStream = httpResponse.GetResponseStream())
+                            using (Stream errStream = httpResponse == null ? Stream.Null : httpResponse.GetResponseStream())
                             {
                                 string strResult = new StreamReader(errStream).ReadToEnd();
 
@@ -4209,8 +4210,8 @@ namespace mibeRio.pages
                                 string srcStr = "{\"error_text\":";
                                 string txtStr = "";
                                 // Only a body that starts exactly with {"error_text": is parsed as
-                                // a ClassLoginError. Any other body is reported as a connectivity
-                                // problem.
+                                // a ClassLoginError. Any other body, or none (no network, so no
+                                // response), is reported as a connectivity problem.
                                 if (strResult.IndexOf("{\"error_text\":") == 0)
                                 {
                                     using (MemoryStream jsStream = new MemoryStream(Encoding.UTF8.GetBytes(strResult)))
@@ -4380,8 +4381,9 @@ namespace mibeRio.pages
 
         #region GetRespCallback
         /// <summary>
-        /// Runs on a background thread. It only records the outcome in doUpdateImageAfterAction for
-        /// the polling timer in prepareUpdate. The ttt strings are built but not shown.
+        /// Runs on a background thread. It records the outcome in doUpdateImageAfterAction for the
+        /// polling timer in prepareUpdate, and shows errors through UIThread. The ttt strings are
+        /// built but not shown.
         /// </summary>
         void GetRespCallback(IAsyncResult asyncResult)
         {
@@ -4406,8 +4408,23 @@ namespace mibeRio.pages
 
             HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
 
-            // Get the returned response from the server  
-            HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asyncResult);
+            // Get the returned response from the server. An error status throws a WebException
+            // that carries the reply; with no network there is none.
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.EndGetResponse(asyncResult);
+            }
+            catch (WebException webEx)
+            {
+                response = (HttpWebResponse)webEx.Response;
+                if (response == null)
+                {
+                    doUpdateImageAfterAction = "occurError";
+                    UIThread.Invoke(() => MessageBox.Show(string.Format("錯誤訊息:{0}", "請確認您的手機可以連上網路")));
+                    return;
+                }
+            }
             String sResult = "";
             using (StreamReader tr = new StreamReader(response.GetResponseStream()))
             {
@@ -4474,13 +4491,13 @@ namespace mibeRio.pages
                     //變換資料格式END
 
                     doUpdateImageAfterAction = "occurError";
-                    MessageBox.Show(txtStr);
+                    UIThread.Invoke(() => MessageBox.Show(txtStr));
                 }
                 else
                 {
 
                     doUpdateImageAfterAction = "occurError";
-                    MessageBox.Show(sResult);
+                    UIThread.Invoke(() => MessageBox.Show(sResult));
                 }
             }
 

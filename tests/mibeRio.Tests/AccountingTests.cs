@@ -277,6 +277,29 @@ namespace mibeRio.Tests
             Assert.Single(map.Children);
         }
 
+        [Fact]
+        public void ACloudRecordSavedWithNoNetworkSaysSoAndStays()
+        {
+            var app = AppDriver.LoggedIn("V");
+            app.Back();
+            app.Tap("查詢");
+            app.Tap("查詢條件");
+            app.Pick("searchSource", 1);
+            app.Tap("確定");
+            app.Pick("FirstListBox", 1);
+            app.Type("expense_zmoney", "70");
+            AppDriver.Offline(() => app.Tap("儲存"));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"));
+            Assert.Equal("accounting", app.Page.GetType().Name);
+
+            // with a photo, the image upload fails first
+            app.Answers.Enqueue(Photo(50, 100));
+            app.Tap("expense_libraryButton");
+            app.Output.Clear();
+            AppDriver.Offline(() => app.Tap("儲存"));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"));
+            Assert.Equal("accounting", app.Page.GetType().Name);
+        }
 
         static void When(AppDriver app, string pivot, string at)
         {
