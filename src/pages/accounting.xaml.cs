@@ -3213,10 +3213,12 @@ namespace mibeRio.pages
 
 
         /// <summary>
-        /// A new watcher is made per request. It stops by itself after its third position update.
+        /// A new watcher is made per request, and one still running is stopped first. It stops by
+        /// itself after its third position update.
         /// </summary>
         private void StartWatchGPS()
         {
+            if (watcher != null) watcher.Stop();
             watcher = new GeoCoordinateWatcher(GeoPositionAccuracy.Default);
             watcher.PositionChanged += new EventHandler<GeoPositionChangedEventArgs<GeoCoordinate>>(watcher_PositionChanged);
             watcher.StatusChanged += new EventHandler<GeoPositionStatusChangedEventArgs>(watcher_StatusChanged);

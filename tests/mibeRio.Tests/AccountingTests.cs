@@ -265,6 +265,9 @@ namespace mibeRio.Tests
             app.Answers.Enqueue("ok");
             app.Tap("expense_LatitudeLongitude_button");
             Assert.Equal("Yes", Settings.usingGPS.Value);
+            // pressed again before the fixes arrive: the first watcher stops, only one counts fixes
+            app.Tap("expense_LatitudeLongitude_button");
+            Handset.Gps(25.5, 121.25);
             Handset.Gps(25.5, 121.25);
             Handset.Pump();
             Assert.Equal("(25.5,121.25)", app.Find<TextBlock>("expense_LatitudeLongitude").Text);
