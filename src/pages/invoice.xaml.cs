@@ -52,7 +52,7 @@ namespace mibeRio.pages
                 if (invoiceTotalString.Trim() == "")
                 {
                     Settings.userBookNode_Expense.Value.zinvoice2 = "1";
-                    invoiceTotal.Text = "0";
+                    invoiceTotal.Text = "1";
                 }
                 else
                 {
