@@ -265,6 +265,9 @@ namespace mibeRio.Tests
             app.Answers.Enqueue("ok");
             app.Tap("expense_LatitudeLongitude_button");
             Assert.Equal("Yes", Settings.usingGPS.Value);
+            // pressed again before the fixes arrive: the first watcher stops, only one counts fixes
+            app.Tap("expense_LatitudeLongitude_button");
+            Handset.Gps(25.5, 121.25);
             Handset.Gps(25.5, 121.25);
             Handset.Pump();
             Assert.Equal("(25.5,121.25)", app.Find<TextBlock>("expense_LatitudeLongitude").Text);
@@ -277,6 +280,29 @@ namespace mibeRio.Tests
             Assert.Single(map.Children);
         }
 
+        [Fact]
+        public void ACloudRecordSavedWithNoNetworkSaysSoAndStays()
+        {
+            var app = AppDriver.LoggedIn("V");
+            app.Back();
+            app.Tap("查詢");
+            app.Tap("查詢條件");
+            app.Pick("searchSource", 1);
+            app.Tap("確定");
+            app.Pick("FirstListBox", 1);
+            app.Type("expense_zmoney", "70");
+            AppDriver.Offline(() => app.Tap("儲存"));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"));
+            Assert.Equal("accounting", app.Page.GetType().Name);
+
+            // with a photo, the image upload fails first
+            app.Answers.Enqueue(Photo(50, 100));
+            app.Tap("expense_libraryButton");
+            app.Output.Clear();
+            AppDriver.Offline(() => app.Tap("儲存"));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"));
+            Assert.Equal("accounting", app.Page.GetType().Name);
+        }
 
         static void When(AppDriver app, string pivot, string at)
         {
