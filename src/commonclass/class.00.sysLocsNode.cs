@@ -43,6 +43,8 @@ namespace mibeRio.commonclass
             this.name = "";
             this.city = "";
             this.city_string = "";
+            this.lat = "";
+            this.lng = "";
             this.zoom = "";
             this.address = "";
             this.tel = "";

@@ -54,12 +54,15 @@ namespace mibeRio.pages
         protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
-
+            // A watcher still waiting for its first fix stops while the page is away, and
+            // OnNavigatedTo starts it again.
+            if (watcher != null) watcher.Stop();
         }
         // 當使用者巡覽至此頁面時所執行的程式碼。
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
+            if (watcher != null) watcher.Start();
             initListContent();
             bindingList();
             initPickListIndex();
@@ -261,10 +264,12 @@ namespace mibeRio.pages
         }
 
         /// <summary>
-        /// A fresh watcher is created on every call, and gpsRetry is reset for each one.
+        /// A fresh watcher is created on every call, after the one before is stopped, and
+        /// gpsRetry is reset for each one.
         /// </summary>
         private void StartWatchGPS()
         {
+            if (watcher != null) watcher.Stop();
             watcher = new GeoCoordinateWatcher(GeoPositionAccuracy.Default);
             watcher.PositionChanged += new EventHandler<GeoPositionChangedEventArgs<GeoCoordinate>>(watcher_PositionChanged);
             watcher.StatusChanged += new EventHandler<GeoPositionStatusChangedEventArgs>(watcher_StatusChanged);
@@ -291,6 +296,7 @@ namespace mibeRio.pages
             Settings.Latitude.Value = _Latitude;
             Settings.Longitude.Value = _Longitude;
             watcher.Stop();
+            watcher = null;
             
             refreshMap();
         }
@@ -449,7 +455,7 @@ namespace mibeRio.pages
             
             postBody = sb.ToString();
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(postBody).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
 
             UriBuilder getSysLocs = new UriBuilder(ClassMainData.sysAPIUrlgetSysLocs);
@@ -467,6 +473,7 @@ namespace mibeRio.pages
             perfProBar.IsIndeterminate = false;
             try
             {
+                if (e.Error != null) throw e.Error;
                 if (e.Result != null)
                 {
                     using (MemoryStream memStream = new MemoryStream(Encoding.UTF8.GetBytes(
@@ -494,8 +501,8 @@ namespace mibeRio.pages
             }
             catch (WebException weberr)
             {
-                // A cancelled request gets its own message. Any other WebException is treated as
-                // carrying an HTTP response.
+                // A cancelled request gets its own message. Any other WebException is read as an
+                // HTTP response; one without a response (no network) reads as an empty body.
                 if (weberr.Status == WebExceptionStatus.RequestCanceled)
                 {
                     MessageBox.Show("Looks like your request was interrupted by tombstoning");
@@ -504,8 +511,8 @@ namespace mibeRio.pages
                 {
                     using (HttpWebResponse errResponse = (HttpWebResponse)weberr.Response)
                     {
-                        int responseStatus = (int)errResponse.StatusCode;
-                        using (Stream streamResponse = errResponse.GetResponseStream())
+                        int responseStatus = errResponse == null ? 0 : (int)errResponse.StatusCode;
+                        using (Stream streamResponse = errResponse == null ? new MemoryStream() : errResponse.GetResponseStream())
                         {
                             string errorResult = new StreamReader(streamResponse).ReadToEnd();
                             string matchStr = "{\"error_text\":";
@@ -612,7 +619,7 @@ namespace mibeRio.pages
             
             postBody = sb.ToString();
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(postBody).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
 
             UriBuilder updateSysLoc = new UriBuilder(ClassMainData.sysAPIUrlupdateSysLoc);
@@ -629,6 +636,7 @@ namespace mibeRio.pages
             perfProBar.IsIndeterminate = false;
             try
             {
+                if (e.Error != null) throw e.Error;
                 if (e.Result != null)
                 {
                     ClassupdateSysLoc resUpdateSysLoc = new ClassupdateSysLoc();
@@ -662,8 +670,8 @@ namespace mibeRio.pages
                 {
                     using (HttpWebResponse errResponse = (HttpWebResponse)weberr.Response)
                     {
-                        int responseStatus = (int)errResponse.StatusCode;
-                        using (Stream streamResponse = errResponse.GetResponseStream())
+                        int responseStatus = errResponse == null ? 0 : (int)errResponse.StatusCode;
+                        using (Stream streamResponse = errResponse == null ? new MemoryStream() : errResponse.GetResponseStream())
                         {
                             string errorResult = new StreamReader(streamResponse).ReadToEnd();
                             string matchStr = "{\"error_text\":";
@@ -738,7 +746,7 @@ namespace mibeRio.pages
 
             postBody = sb.ToString();
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(postBody).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
 
             UriBuilder updateUserLoc = new UriBuilder(ClassMainData.sysAPIUrlupdateUserLoc);
@@ -754,6 +762,7 @@ namespace mibeRio.pages
             perfProBar.IsIndeterminate = false;
             try
             {
+                if (e.Error != null) throw e.Error;
                 if (e.Result != null)
                 {
                     ClassupdateUserLoc resUpdateUserLoc = new ClassupdateUserLoc();
@@ -787,8 +796,8 @@ namespace mibeRio.pages
                 {
                     using (HttpWebResponse errResponse = (HttpWebResponse)weberr.Response)
                     {
-                        int responseStatus = (int)errResponse.StatusCode;
-                        using (Stream streamResponse = errResponse.GetResponseStream())
+                        int responseStatus = errResponse == null ? 0 : (int)errResponse.StatusCode;
+                        using (Stream streamResponse = errResponse == null ? new MemoryStream() : errResponse.GetResponseStream())
                         {
                             string errorResult = new StreamReader(streamResponse).ReadToEnd();
                             string matchStr = "{\"error_text\":";
@@ -845,7 +854,7 @@ namespace mibeRio.pages
             
             postBody = sb.ToString();
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(postBody).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
 
             UriBuilder getUserLoc = new UriBuilder(ClassMainData.sysAPIUrlgetUserLocs);

@@ -106,7 +106,7 @@ namespace mibeRio.pages
             sb.AppendFormat("--{0}\r\n", boundary);
             reqdataString = sb.ToString();
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(reqdataString).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
 
             UriBuilder uri = new UriBuilder(ClassMainData.sysAPIUrlupdateUserLoc);
@@ -118,6 +118,7 @@ namespace mibeRio.pages
         {
             try
             {
+                if (e.Error != null) throw e.Error;
                 if (e.Result != null)
                 {
                     using (MemoryStream stream2 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(e.Result)))
@@ -151,12 +152,12 @@ namespace mibeRio.pages
                 {
                     using (HttpWebResponse resp = (HttpWebResponse)ex.Response)
                     {
-                        HttpStatusCode status = resp.StatusCode;
-                        using (Stream data = resp.GetResponseStream())
+                        HttpStatusCode status = resp == null ? 0 : resp.StatusCode;
+                        using (Stream data = resp == null ? new MemoryStream() : resp.GetResponseStream())
                         {
                             string text = new StreamReader(data).ReadToEnd();
                             string s1 = "{\"error_text\":";
-                            string fmsg = "";
+                            string fmsg = String.Format("錯誤訊息:{0}", "請確認您的手機可以連上網路");
 
                             if (text.IndexOf("{\"error_text\":") == 0)
                             {

@@ -104,6 +104,41 @@ namespace mibeRio.Tests
         }
 
         [Fact]
+        public void WithNoNetworkSearchAndBothAddsSayCheckTheNetworkAndStay()
+        {
+            var app = OpenAdd(25.045, 121.515);
+            app.Tap("搜尋");
+            AppDriver.Offline(() => app.Tap("搜尋"));
+            app.Pick("addsList", 2);
+            AppDriver.Offline(() => app.Tap("新增"));
+            app.Pick("addtype", 1);
+            app.Type("locationName", "我的辦公室");
+            AppDriver.Offline(() => app.Tap("新增"));
+            Assert.Equal(3, app.Output.Count(o => o.Contains("請確認您的手機可以連上網路")));
+            Assert.Equal("UserLocsAdd", app.Page.GetType().Name);
+        }
+
+        [Fact]
+        public void APositionPressedOrAPageLeftBeforeTheFirstFixLeavesNoWatcherRunning()
+        {
+            var app = OpenAdd();
+            app.Tap("定位");
+            Handset.Gps(25.045, 121.515);
+            Handset.Pump();
+            Handset.Gps(10, 10);
+            Handset.Pump();
+            Assert.Equal(25.045, app.Find<Map>("map1").Center.Latitude);
+
+            app.Back();
+            app.Answers.Enqueue("ok");
+            app.Tap("新增");
+            app.Back();
+            Handset.Gps(10, 10);
+            Handset.Pump();
+            Assert.Equal(25.045, double.Parse(Settings.Latitude.Value), 2);
+        }
+
+        [Fact]
         public void AnAddTheServerRefusesShowsItsErrorAndStays()
         {
             var app = OpenAdd(25.045, 121.515);
@@ -125,6 +160,9 @@ namespace mibeRio.Tests
             Assert.Equal("台北車站", app.Find<System.Windows.Controls.TextBox>("name").Text);
 
             app.Tap("ifuse");
+            AppDriver.Offline(() => app.Tap("儲存"));
+            Assert.True(app.Said("請確認您的手機可以連上網路"));
+            Assert.Equal("UserLocsUpdate", app.Page.GetType().Name);
             app.Answers.Enqueue("ok");
             app.Tap("儲存");
             Assert.Equal("N", AppDriver.Server.FindUser(AppDriver.User).userLocs.Single(l => l.location == "602").ifuse);
