@@ -25,6 +25,7 @@ namespace mibeRio.pages
             GoogleTileSource s = new GoogleTileSource();
             
             tileLayerMap.TileSources.Add(s);
+            map1.Children.Add(tileLayerMap);
 
             map1.ZoomLevel = 15;
             double latitude = Double.Parse(Settings.Latitude.Value);

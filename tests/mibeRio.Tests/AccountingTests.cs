@@ -277,7 +277,7 @@ namespace mibeRio.Tests
             Assert.Equal("mapView", app.Page.GetType().Name);
             var map = app.Find<Map>("map1");
             Assert.Equal(new[] { 25.5, 121.25, 15 }, new[] { map.Center.Latitude, map.Center.Longitude, map.ZoomLevel });
-            Assert.Single(map.Children);
+            Assert.Equal(new[] { "MapTileLayer", "Pushpin" }, map.Children.Select(c => c.GetType().Name));
         }
 
         [Fact]
