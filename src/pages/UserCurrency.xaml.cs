@@ -99,7 +99,7 @@ namespace mibeRio.pages
                     return;
                 }
                 ItemViewModel selectedItem = e.AddedItems[0] as ItemViewModel;
-                if (Settings.defaultCurrency.Value != selectedItem.LineOne) {
+                if (Settings.defaultCurrency.Value != selectedItem.LineFive) {
                     // LineFive holds the currency cuid, which is stored as the setting and also
                     // put into the record sent to the service.
                     Settings.defaultCurrency.Value = selectedItem.LineFive;
@@ -148,7 +148,7 @@ namespace mibeRio.pages
             // postData is a field, not a local, so the same body is kept on the page after the
             // call starts.
             postData = sb.ToString();
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(postData).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" +
                                                                 boundary;
             UriBuilder uriBuilder = new UriBuilder(ClassMainData.sysAPIUrlupdateUserProfile);
@@ -166,8 +166,9 @@ namespace mibeRio.pages
             perfProBar.IsIndeterminate = false;
             try
             {
-                // e.Result throws when the request failed, so WebException is caught below. Other
+                // A failed request is rethrown as its WebException, which is caught below. Other
                 // exception types are not caught here.
+                if (e.Error != null) throw e.Error;
                 if (e.Result != null)
                 {
                     ClassupdateSysLoc or = new ClassupdateSysLoc();
@@ -189,12 +190,16 @@ namespace mibeRio.pages
             }
             catch (WebException webExcp)
             {
-                // RequestCanceled is shown as an interrupted request, and every other status is
-                // answered from the error response body.
+                // RequestCanceled is shown as an interrupted request, no response as a connection
+                // problem, and every other status is answered from the error response body.
                 if (webExcp.Status == WebExceptionStatus.RequestCanceled)
                 {
                     MessageBox.Show(
                         "Looks like your request was interrupted by tombstoning");
+                }
+                else if (webExcp.Response == null)
+                {
+                    MessageBox.Show(String.Format("錯誤訊息:{0}", "請確認您的手機可以連上網路"));
                 }
                 else
                 {
@@ -257,8 +262,9 @@ namespace mibeRio.pages
             sb.AppendFormat("--{0}\r\n", boundary);
             sb.AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n",
                             "api_key", "YOUR_API_KEY");
+            sb.AppendFormat("--{0}\r\n", boundary);
             postData = sb.ToString();
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(postData).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" +
                                                                 boundary;
             UriBuilder uriBuilder = new UriBuilder(ClassMainData.sysAPIUrlgetUserProfile);
