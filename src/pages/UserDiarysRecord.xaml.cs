@@ -183,9 +183,8 @@ namespace mibeRio.pages
             strValues.AppendFormat("--{0}\r\n", boundary);
 
             requestString = strValues.ToString();
-            // The header is the character count of the body, which equals the byte count only
-            // while every character is single-byte in UTF-8.
-            webClient.Headers[HttpRequestHeader.ContentLength] = strValues.Length.ToString();
+            // The header is the UTF-8 byte count of the body, which is what is sent.
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(requestString).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
 
             UriBuilder uri = new UriBuilder(ClassMainData.sysAPIUrlupdateUserDiarys);
@@ -204,8 +203,9 @@ namespace mibeRio.pages
 
             try
             {
-                // Reading Result rethrows the request's error, which is why a failed upload lands
-                // in the WebException handler.
+                // The request's error is rethrown here, which is why a failed upload lands in the
+                // WebException handler.
+                if (e.Error != null) throw e.Error;
                 if (e.Result != null)
                 {
                     updateUserDiarys ou = new updateUserDiarys();
@@ -232,6 +232,10 @@ namespace mibeRio.pages
                 if (we.Status == WebExceptionStatus.RequestCanceled)
                 {
                     MessageBox.Show("Looks like your request was interrupted by tombstoning");
+                }
+                else if (we.Response == null)
+                {
+                    MessageBox.Show(string.Format("錯誤訊息:{0}", "請確認您的手機可以連上網路"));
                 }
                 else
                 {
@@ -274,6 +278,10 @@ namespace mibeRio.pages
                         }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(string.Format("更新 使用者日記清單 發生錯誤，錯誤訊息:{0}", ex.Message), "錯誤訊息", MessageBoxButton.OK);
             }
         }
         /// <summary>
