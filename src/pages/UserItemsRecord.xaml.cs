@@ -296,9 +296,8 @@ namespace mibeRio.pages
 
             data = postData.ToString();
 
-            // The header is set from the StringBuilder's character count, not a byte count.
-            // Non-ASCII text such as Chinese names makes these two numbers differ.
-            webClient.Headers[HttpRequestHeader.ContentLength] = postData.Length.ToString();
+            // The header is the UTF-8 byte count of the body, which is what is sent.
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(data).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + postDataBoundary;
 
 

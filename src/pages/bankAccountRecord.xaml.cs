@@ -354,9 +354,8 @@ namespace mibeRio.pages
             formdata.AppendFormat("--{0}\r\n", strBoundary);
             resultStr = formdata.ToString();
 
-            // The length counts the characters of the form; with non-ASCII text such as Chinese
-            // account names it can differ from the UTF-8 byte count.
-            webClient.Headers[System.Net.HttpRequestHeader.ContentLength] = formdata.Length.ToString();
+            // The length is the UTF-8 byte count of the form, which is what is sent.
+            webClient.Headers[System.Net.HttpRequestHeader.ContentLength] = System.Text.Encoding.UTF8.GetByteCount(resultStr).ToString();
             webClient.Headers[System.Net.HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + strBoundary;
 
             UriBuilder scoreURL = new UriBuilder(commonClass.ClassMainData.sysAPIUrlupdateUserAccount);
