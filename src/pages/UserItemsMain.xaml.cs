@@ -222,12 +222,11 @@ namespace mibeRio.pages
                         break;
                 }
 
-                // Values go into the query string unescaped, so a type name containing & or =
-                // would be split.
+                // The type name is escaped, so a name containing & or = stays one value.
                 string NewURL = string.Format("/pages/UserItemsRecord.xaml?uid={0}&kind={1}&ztypename={2}&zorder={3}&zenable={4}&ptopid={5}&zcomuse={6}",
                                 uid
                                 , kind
-                                , ztypename
+                                , Uri.EscapeDataString(ztypename)
                                 , zorder
                                 , zenable
                                 , ptopid

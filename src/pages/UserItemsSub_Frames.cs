@@ -118,10 +118,9 @@ namespace mibeRio.pages
 
 
 
-                        // Values are placed in the query string without escaping, so a name
-                        // containing '&', '=' or '#' would split into other parameters on the
-                        // record page.
-                        string filename = string.Format(@"/pages/UserItemsRecord.xaml?uid={0}&kind={1}&ztypename={2}&zorder={3}&zenable={4}&ptopid={5}&zcomuse={6}", itemSuid, itemsGroup,itemname,itemorder,itemenable,itemp,itemcomuse);
+                        // The name is escaped, so a name containing '&', '=' or '#' stays one
+                        // value on the record page.
+                        string filename = string.Format(@"/pages/UserItemsRecord.xaml?uid={0}&kind={1}&ztypename={2}&zorder={3}&zenable={4}&ptopid={5}&zcomuse={6}", itemSuid, itemsGroup,Uri.EscapeDataString(itemname),itemorder,itemenable,itemp,itemcomuse);
                         NavigationService.Navigate(new Uri(filename, UriKind.Relative));
                     }
             

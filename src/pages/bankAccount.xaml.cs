@@ -159,7 +159,7 @@ namespace mibeRio.pages
                                     , ouua.wid
                                     , ouua.pgbaccid
                                     , ouua.pgcurrency
-                                    , ouua.zaccname
+                                    , Uri.EscapeDataString(ouua.zaccname)
                                     , ouua.zdefmoney
                                     , ouua.zstatus
                                     );
