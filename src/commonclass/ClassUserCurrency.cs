@@ -158,9 +158,9 @@ namespace mibeRio.commonclass
             int i = findIndex(pgcurrency);
             if (i >= 0)
             {
-                // The rate is kept as a string and parsed using the phone's current culture, so
-                // its decimal separator has to match that culture.
-                double rate = double.Parse(jItems[i].rate);
+                // The rate is kept as a string with a dot decimal, so it is parsed with the
+                // invariant culture whatever the phone's culture.
+                double rate = double.Parse(jItems[i].rate, System.Globalization.CultureInfo.InvariantCulture);
                 exchange = currentMoney * rate;
             }
 
