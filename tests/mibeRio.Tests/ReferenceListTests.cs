@@ -49,13 +49,15 @@ namespace mibeRio.Tests
 
             app.Pick("MainListBox", 4);
             Assert.False(app.Find<ListPicker>("p_pgcurrency").IsEnabled);
-            app.Type("p_zaccname", "郵局儲金");
+            app.Type("p_zaccname", "郵局&儲金");
             app.Pick("p_zstatus", 2);
             app.Answers.Enqueue("ok");
             app.Tap("儲存");
             Assert.True(app.Said("修改使用者帳戶清單已經完成"));
             Assert.Equal("HIDE", added.zstatus);
-            Assert.Contains("郵局儲金 (美元) | 隱藏", app.ScreenText);
+            Assert.Contains("郵局&儲金 (美元) | 隱藏", app.ScreenText);
+            app.Pick("MainListBox", 4);
+            Assert.Equal("郵局&儲金", app.Page.NavigationContext.QueryString["zaccname"]);
         }
 
         [Fact]
@@ -194,6 +196,9 @@ namespace mibeRio.Tests
             app.Answers.Enqueue("ok");
             app.Tap("儲存");
             Assert.True(app.Said("日記標題欄位不可為空白") && app.Said("日記類型欄位不可為空白"));
+            app.Type("ztype", "旅遊");
+            AppDriver.Offline(() => app.Tap("儲存"));
+            Assert.True(app.Said("請確認您的手機可以連上網路"));
             Assert.DoesNotContain(AppDriver.Server.FindUser(AppDriver.User).diaries, d => d.ztitle == "露營");
         }
 
@@ -209,6 +214,9 @@ namespace mibeRio.Tests
             Assert.Equal("2", Settings.defaultCurrency.Value);
             Assert.Equal("2", AppDriver.Server.FindUser(AppDriver.User).profile.currency);
             Assert.Contains("\"currency\":\"2\"", AppDriver.ReadFile("\\userprofile.txt"));
+
+            AppDriver.Offline(() => app.Pick("defaultCurrency", 2));
+            Assert.True(app.Said("請確認您的手機可以連上網路"));
         }
     }
 }
