@@ -643,6 +643,7 @@ namespace mibeRio.pages
         {
             try
             {
+                if (e.Error != null) throw e.Error;
                 if (e.Result != null)
                 {
                     try
@@ -679,8 +680,8 @@ namespace mibeRio.pages
                 {
                     using (HttpWebResponse errResponse = (HttpWebResponse)we.Response)
                     {
-                        HttpStatusCode status = errResponse.StatusCode;
-                        using (Stream receiveStream = errResponse.GetResponseStream())
+                        HttpStatusCode? status = errResponse?.StatusCode;
+                        using (Stream receiveStream = errResponse?.GetResponseStream() ?? Stream.Null)
                         {
                             string resultString = new StreamReader(receiveStream).ReadToEnd();
                             string errJson = "{\"error_text\":";
@@ -751,7 +752,7 @@ namespace mibeRio.pages
             requestStringBuilder.AppendFormat("--{0}\r\n", boundary);
             requestBody = requestStringBuilder.ToString();
 
-            webClient.Headers[HttpRequestHeader.ContentLength] = requestStringBuilder.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(requestBody).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
 
             UriBuilder uriBuilder = new UriBuilder(mibeRio.commonClass.ClassMainData.sysAPIUrlupdateUserBook);
@@ -767,6 +768,7 @@ namespace mibeRio.pages
             this.performanceProgressBar1.IsIndeterminate = false;
             try
             {
+                if (e.Error != null) throw e.Error;
                 if (e.Result != null)
                 {
                     string msg = "";
@@ -821,8 +823,8 @@ namespace mibeRio.pages
                     // request interrupted by tombstoning only hides the status.
                     using (HttpWebResponse errResponse = (HttpWebResponse)we.Response)
                     {
-                        HttpStatusCode status = errResponse.StatusCode;
-                        using (Stream receiveStream = errResponse.GetResponseStream())
+                        HttpStatusCode? status = errResponse?.StatusCode;
+                        using (Stream receiveStream = errResponse?.GetResponseStream() ?? Stream.Null)
                         {
                             string resultString = new StreamReader(receiveStream).ReadToEnd();
 

@@ -96,6 +96,9 @@ namespace mibeRio.Tests
         public void QueryInTheCloudListsTheServerRecords()
         {
             var app = AppDriver.LoggedIn();
+            AppDriver.Offline(() => Query(app, 1));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"), string.Join("\n", app.Output));
+
             Query(app, 1);
 
             var rows = Rows(app);
@@ -186,6 +189,12 @@ namespace mibeRio.Tests
 
             Assert.DoesNotContain(AppDriver.Server.FindUser(AppDriver.User).book, b => b.uid == "803");
             Assert.Equal(6, Rows(app).Count);
+
+            var kept = AppDriver.Server.FindUser(AppDriver.User).book.Count;
+            app.Answers.Enqueue("ok");
+            AppDriver.Offline(() => app.Tap("刪除@3"));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"), string.Join("\n", app.Output));
+            Assert.Equal(kept, AppDriver.Server.FindUser(AppDriver.User).book.Count);
         }
 
         [Fact]
