@@ -120,6 +120,7 @@ namespace mibeRio.pages
                 case "Success":
                     successRecords++;
                     oub.Items.RemoveAt(currentRecords);
+                    oub.writeFile();
                     break;
                 case "failure":
                     failRecords++;
@@ -157,8 +158,8 @@ namespace mibeRio.pages
                             case "updateUserBookfailure":
                                 dt.Stop();
                                 failImages++;
-                                prepareNextUpdate("failure");
                                 doUpdateImageAfterAction = "";
+                                prepareNextUpdate("failure");
                                 break;
                             case "occurError":
                                 dt.Stop();
@@ -283,13 +284,23 @@ namespace mibeRio.pages
         private void GetReqCallback(IAsyncResult asyncResult)
         {
             HttpWebRequest webRequest = (HttpWebRequest)asyncResult.AsyncState;
+            try
+            {
+                Stream reqStream = webRequest.EndGetRequestStream(asyncResult);
 
-            Stream reqStream = webRequest.EndGetRequestStream(asyncResult);
+                uploadMemStream.WriteTo(reqStream);
+                reqStream.Close();
 
-            uploadMemStream.WriteTo(reqStream);
-            reqStream.Close();
-
-            webRequest.BeginGetResponse(new AsyncCallback(GetRespCallback), webRequest);
+                webRequest.BeginGetResponse(new AsyncCallback(GetRespCallback), webRequest);
+            }
+            catch (Exception ex)
+            {
+                UIThread.Invoke(() =>
+                {
+                    showMsg(String.Format("錯誤訊息:{0} ({1})", "請確認您的手機可以連上網路", ex.Message));
+                });
+                doUpdateImageAfterAction = "occurError";
+            }
         }
 
         private void GetRespCallback(IAsyncResult asyncResult)
@@ -354,10 +365,12 @@ namespace mibeRio.pages
                         jsonTXT = jsonTXT.Replace(errUp, "");
                         jsonTXT = jsonTXT.Replace("}", "");
                         String gooddata = String.Format("錯誤訊息:{0}", resJObj.error_text);
+                        UIThread.Invoke(() => showMsg(gooddata));
                     }
                     else
                     {
                         String gooddata = String.Format("錯誤訊息:{0}", "請確認您的手機可以連上網路");
+                        UIThread.Invoke(() => showMsg(gooddata));
                     }
 
                     doUpdateImageAfterAction = "occurError";
@@ -431,7 +444,7 @@ namespace mibeRio.pages
             sb1.AppendFormat("--{0}\r\n", myDelimiter);
 
             kb = sb1.ToString();
-            webClient.Headers[HttpRequestHeader.ContentLength] = sb1.Length.ToString();
+            webClient.Headers[HttpRequestHeader.ContentLength] = Encoding.UTF8.GetByteCount(kb).ToString();
             webClient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + myDelimiter;
             UriBuilder a1 = new UriBuilder(ClassMainData.sysAPIUrlupdateUserBook);
  
@@ -443,6 +456,7 @@ namespace mibeRio.pages
         {
             try
             {
+                if (e.Error != null) throw e.Error;
                 if (e.Result != null)
                 {
                     String pTitle = "";
@@ -491,8 +505,8 @@ namespace mibeRio.pages
                 else
                 {
                     HttpWebResponse response = (HttpWebResponse)webEx.Response;
-                    var status = response.StatusCode;
-                    using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                    var status = response?.StatusCode;
+                    using (StreamReader reader = new StreamReader(response?.GetResponseStream() ?? Stream.Null))
                     {
                         String resStr = reader.ReadToEnd();
                         String errUp = "{\"error_text\":";

@@ -258,6 +258,38 @@ namespace mibeRio.Tests
             Assert.True(app.Said("成功筆數 1\r\n失敗筆數 1"), string.Join("\n", app.Output));
             Assert.Equal(refused, Json(Book().Single()));
             Assert.Single(AppDriver.Server.FindUser(AppDriver.User).book, b => b.zmoney == "222");
+
+            // Its photo file is missing, so the server refuses the photo: the report still gives the counts.
+            book = Book();
+            book[0].pphoto = "UMPhoto" + book[0].uid + ".jpg";
+            WriteBook(book);
+            app.Back();
+            app.Tap("上傳");
+            app.Tap("上傳帳目");
+            Assert.True(app.Said("上傳帳目\r\n成功筆數 0\r\n失敗筆數 1\r\n\r\n上傳圖片\r\n成功筆數 0\r\n失敗筆數 1"), string.Join("\n", app.Output));
+        }
+
+        [Fact]
+        public void ARecordSentBeforeTheConnectionIsLostLeavesThePhone()
+        {
+            var app = AppDriver.LoggedIn();
+            Record(app, "111");
+            Record(app, "222");
+            var book = Book();
+            book[1].pphoto = "UMPhoto" + book[1].uid + ".jpg";
+            WriteBook(book);
+            WritePhoto("\\" + book[1].pphoto);
+            app.Back();
+            app.Tap("上傳");
+
+            // The first record is sent and the second one's photo; the connection is lost before its record goes.
+            Screen.Tap("上傳帳目");
+            var logs = app.Find<ListBox>("listBoxUpdateLogs");
+            for (var end = DateTime.UtcNow.AddSeconds(15); logs.View.Count < 2 && DateTime.UtcNow < end; ) Handset.Wait(0.005);
+            AppDriver.Offline(() => Handset.Pump());
+
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"), string.Join("\n", app.Output));
+            Assert.Equal("222", Book().Single().zmoney);
         }
 
         [Fact]
