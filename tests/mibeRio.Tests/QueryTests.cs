@@ -96,6 +96,9 @@ namespace mibeRio.Tests
         public void QueryInTheCloudListsTheServerRecords()
         {
             var app = AppDriver.LoggedIn();
+            AppDriver.Offline(() => Query(app, 1));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"), string.Join("\n", app.Output));
+
             Query(app, 1);
 
             var rows = Rows(app);
@@ -186,6 +189,12 @@ namespace mibeRio.Tests
 
             Assert.DoesNotContain(AppDriver.Server.FindUser(AppDriver.User).book, b => b.uid == "803");
             Assert.Equal(6, Rows(app).Count);
+
+            var kept = AppDriver.Server.FindUser(AppDriver.User).book.Count;
+            app.Answers.Enqueue("ok");
+            AppDriver.Offline(() => app.Tap("刪除@3"));
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"), string.Join("\n", app.Output));
+            Assert.Equal(kept, AppDriver.Server.FindUser(AppDriver.User).book.Count);
         }
 
         [Fact]
@@ -249,6 +258,38 @@ namespace mibeRio.Tests
             Assert.True(app.Said("成功筆數 1\r\n失敗筆數 1"), string.Join("\n", app.Output));
             Assert.Equal(refused, Json(Book().Single()));
             Assert.Single(AppDriver.Server.FindUser(AppDriver.User).book, b => b.zmoney == "222");
+
+            // Its photo file is missing, so the server refuses the photo: the report still gives the counts.
+            book = Book();
+            book[0].pphoto = "UMPhoto" + book[0].uid + ".jpg";
+            WriteBook(book);
+            app.Back();
+            app.Tap("上傳");
+            app.Tap("上傳帳目");
+            Assert.True(app.Said("上傳帳目\r\n成功筆數 0\r\n失敗筆數 1\r\n\r\n上傳圖片\r\n成功筆數 0\r\n失敗筆數 1"), string.Join("\n", app.Output));
+        }
+
+        [Fact]
+        public void ARecordSentBeforeTheConnectionIsLostLeavesThePhone()
+        {
+            var app = AppDriver.LoggedIn();
+            Record(app, "111");
+            Record(app, "222");
+            var book = Book();
+            book[1].pphoto = "UMPhoto" + book[1].uid + ".jpg";
+            WriteBook(book);
+            WritePhoto("\\" + book[1].pphoto);
+            app.Back();
+            app.Tap("上傳");
+
+            // The first record is sent and the second one's photo; the connection is lost before its record goes.
+            Screen.Tap("上傳帳目");
+            var logs = app.Find<ListBox>("listBoxUpdateLogs");
+            for (var end = DateTime.UtcNow.AddSeconds(15); logs.View.Count < 2 && DateTime.UtcNow < end; ) Handset.Wait(0.005);
+            AppDriver.Offline(() => Handset.Pump());
+
+            Assert.True(app.Said("錯誤訊息:請確認您的手機可以連上網路"), string.Join("\n", app.Output));
+            Assert.Equal("222", Book().Single().zmoney);
         }
 
         [Fact]
