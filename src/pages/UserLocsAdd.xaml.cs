@@ -512,7 +512,7 @@ namespace mibeRio.pages
                     using (HttpWebResponse errResponse = (HttpWebResponse)weberr.Response)
                     {
                         int responseStatus = errResponse == null ? 0 : (int)errResponse.StatusCode;
-                        using (Stream streamResponse = errResponse == null ? new MemoryStream() : errResponse.GetResponseStream())
+                        using (Stream streamResponse = errResponse == null ? Stream.Null : errResponse.GetResponseStream())
                         {
                             string errorResult = new StreamReader(streamResponse).ReadToEnd();
                             string matchStr = "{\"error_text\":";
@@ -671,7 +671,7 @@ namespace mibeRio.pages
                     using (HttpWebResponse errResponse = (HttpWebResponse)weberr.Response)
                     {
                         int responseStatus = errResponse == null ? 0 : (int)errResponse.StatusCode;
-                        using (Stream streamResponse = errResponse == null ? new MemoryStream() : errResponse.GetResponseStream())
+                        using (Stream streamResponse = errResponse == null ? Stream.Null : errResponse.GetResponseStream())
                         {
                             string errorResult = new StreamReader(streamResponse).ReadToEnd();
                             string matchStr = "{\"error_text\":";
@@ -797,7 +797,7 @@ namespace mibeRio.pages
                     using (HttpWebResponse errResponse = (HttpWebResponse)weberr.Response)
                     {
                         int responseStatus = errResponse == null ? 0 : (int)errResponse.StatusCode;
-                        using (Stream streamResponse = errResponse == null ? new MemoryStream() : errResponse.GetResponseStream())
+                        using (Stream streamResponse = errResponse == null ? Stream.Null : errResponse.GetResponseStream())
                         {
                             string errorResult = new StreamReader(streamResponse).ReadToEnd();
                             string matchStr = "{\"error_text\":";

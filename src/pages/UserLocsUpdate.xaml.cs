@@ -153,7 +153,7 @@ namespace mibeRio.pages
                     using (HttpWebResponse resp = (HttpWebResponse)ex.Response)
                     {
                         HttpStatusCode status = resp == null ? 0 : resp.StatusCode;
-                        using (Stream data = resp == null ? new MemoryStream() : resp.GetResponseStream())
+                        using (Stream data = resp == null ? Stream.Null : resp.GetResponseStream())
                         {
                             string text = new StreamReader(data).ReadToEnd();
                             string s1 = "{\"error_text\":";

@@ -680,8 +680,8 @@ namespace mibeRio.pages
                 {
                     using (HttpWebResponse errResponse = (HttpWebResponse)we.Response)
                     {
-                        HttpStatusCode? status = errResponse?.StatusCode;
-                        using (Stream receiveStream = errResponse?.GetResponseStream() ?? Stream.Null)
+                        HttpStatusCode status = errResponse == null ? 0 : errResponse.StatusCode;
+                        using (Stream receiveStream = errResponse == null ? Stream.Null : errResponse.GetResponseStream())
                         {
                             string resultString = new StreamReader(receiveStream).ReadToEnd();
                             string errJson = "{\"error_text\":";
@@ -823,8 +823,8 @@ namespace mibeRio.pages
                     // request interrupted by tombstoning only hides the status.
                     using (HttpWebResponse errResponse = (HttpWebResponse)we.Response)
                     {
-                        HttpStatusCode? status = errResponse?.StatusCode;
-                        using (Stream receiveStream = errResponse?.GetResponseStream() ?? Stream.Null)
+                        HttpStatusCode status = errResponse == null ? 0 : errResponse.StatusCode;
+                        using (Stream receiveStream = errResponse == null ? Stream.Null : errResponse.GetResponseStream())
                         {
                             string resultString = new StreamReader(receiveStream).ReadToEnd();
 

@@ -505,8 +505,8 @@ namespace mibeRio.pages
                 else
                 {
                     HttpWebResponse response = (HttpWebResponse)webEx.Response;
-                    var status = response?.StatusCode;
-                    using (StreamReader reader = new StreamReader(response?.GetResponseStream() ?? Stream.Null))
+                    var status = response == null ? 0 : response.StatusCode;
+                    using (StreamReader reader = new StreamReader(response == null ? Stream.Null : response.GetResponseStream()))
                     {
                         String resStr = reader.ReadToEnd();
                         String errUp = "{\"error_text\":";
