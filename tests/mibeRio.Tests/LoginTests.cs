@@ -46,11 +46,9 @@ namespace mibeRio.Tests
         [Fact]
         public void DownloadTheServerRefusesKeepsTheStoredLists()
         {
-            var app = AppDriver.LoggedIn();
+            var app = AppDriver.OpenSettings();
             AppDriver.Server.FindUser(AppDriver.User).password = "changed99";
             var profile = AppDriver.ReadFile("\\userprofile.txt");
-            app.Back();
-            app.Tap("設定");
             app.Answers.Enqueue("ok");
             app.Tap("全部更新");
             Assert.True(app.Said("更新錯誤訊息: 錯誤訊息:使用者帳號或密碼錯誤"));
@@ -102,10 +100,8 @@ namespace mibeRio.Tests
         [Fact]
         public void ResetPasswordStoresOnlyAPasswordTheServerAccepts()
         {
-            var app = AppDriver.LoggedIn();
+            var app = AppDriver.OpenSettings();
             AppDriver.Server.FindUser(AppDriver.User).password = "changed99";
-            app.Back();
-            app.Tap("設定");
             app.Pick("MainListBox", 0);
             app.Tap("更改密碼");
 

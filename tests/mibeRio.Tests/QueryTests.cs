@@ -48,6 +48,21 @@ namespace mibeRio.Tests
 
         static List<ClassUserBookNode> Book() { return AppDriver.ReadJson<List<ClassUserBookNode>>("\\userbook.txt"); }
 
+        /// <summary>Logged in, two expenses kept (111 and 222), the one at photoIndex with a photo, on the upload page.</summary>
+        static AppDriver TwoRecordsOnTheUploadPage(int photoIndex)
+        {
+            var app = AppDriver.LoggedIn();
+            Record(app, "111");
+            Record(app, "222");
+            var book = Book();
+            book[photoIndex].pphoto = "UMPhoto" + book[photoIndex].uid + ".jpg";
+            WriteBook(book);
+            WritePhoto("\\" + book[photoIndex].pphoto);
+            app.Back();
+            app.Tap("上傳");
+            return app;
+        }
+
         static void WriteBook(List<ClassUserBookNode> book)
         {
             var b = new ClassUserBook();
@@ -218,15 +233,7 @@ namespace mibeRio.Tests
         [Fact]
         public void UploadSendsTheRecordsAndTheirPhotos()
         {
-            var app = AppDriver.LoggedIn();
-            Record(app, "111");
-            Record(app, "222");
-            var book = Book();
-            book[0].pphoto = "UMPhoto" + book[0].uid + ".jpg";
-            WriteBook(book);
-            WritePhoto("\\" + book[0].pphoto);
-            app.Back();
-            app.Tap("上傳");
+            var app = TwoRecordsOnTheUploadPage(0);
             Assert.Equal("未上傳帳目資料共2筆", app.Find<TextBlock>("textBlock3").Text);
 
             app.Tap("上傳帳目");
@@ -272,15 +279,7 @@ namespace mibeRio.Tests
         [Fact]
         public void ARecordSentBeforeTheConnectionIsLostLeavesThePhone()
         {
-            var app = AppDriver.LoggedIn();
-            Record(app, "111");
-            Record(app, "222");
-            var book = Book();
-            book[1].pphoto = "UMPhoto" + book[1].uid + ".jpg";
-            WriteBook(book);
-            WritePhoto("\\" + book[1].pphoto);
-            app.Back();
-            app.Tap("上傳");
+            var app = TwoRecordsOnTheUploadPage(1);
 
             // The first record is sent and the second one's photo; the connection is lost before its record goes.
             Screen.Tap("上傳帳目");
